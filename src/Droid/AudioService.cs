@@ -1,0 +1,58 @@
+using Android.App;
+using Android.Content;
+using Android.Media;
+
+namespace DorneVel.Droid
+{
+    public class AudioService : IAudio
+    {
+        private MediaPlayer _mediaPlayer;
+
+
+        public AudioService()
+        {
+        }
+
+        /// <summary>
+        /// Only the four known names play; any other name plays nothing but still returns true.
+        /// </summary>
+        public bool PlayMp3File(string fileName)
+        {
+            switch (fileName)
+            {
+                case "notif.mp3":
+                    // Each call makes a new player and drops the last one without releasing it, so
+                    // overlapping sounds can play at once.
+                    _mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.notif);
+                    _mediaPlayer.Start();
+                    break;
+                case "fininter.mp3":
+                    // The name "fininter.mp3" plays the instantnotif resource.
+                    _mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.instantnotif);
+                    _mediaPlayer.Start();
+                    break;
+                case "petitfininter.mp3":
+                    _mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.petitfininter);
+                    _mediaPlayer.Start();
+                    break;
+                case "message.mp3":
+                    _mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.message);
+                    _mediaPlayer.Start();
+                    break;
+                default:
+                    break;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The file name is ignored; this always plays the notif sound.
+        /// </summary>
+        public bool PlayWavFile(string fileName)
+        {
+            _mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.notif);
+            _mediaPlayer.Start();
+            return true;
+        }
+    }
+}
