@@ -745,6 +745,7 @@ namespace DorneVel
 			message.Emis = emis;
 			message.UserBO = userBO;
 			message.Lu = lu;
+			message.placode = placode;
 
 			this.database.Insert (message);
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Plugin.CurrentActivity;
 using Android.App;
 using Android.Telephony;
 using Xamarin.Forms;

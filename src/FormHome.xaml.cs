@@ -1,7 +1,6 @@
 using System;
 
 using Xamarin.Forms;
-using XLabs.Forms.Controls;
 using Android.Content.PM;
 using DorneVel.Droid;
 using Android.OS;
@@ -15,10 +14,6 @@ using Android.Content;
 using Android.Net;
 using Plugin.Geolocator.Abstractions;
 using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Services;
-using Android.Locations;
-using Plugin.CurrentActivity;
-using static Android.Manifest;
 
 namespace DorneVel
 {
@@ -189,7 +184,7 @@ namespace DorneVel
 
                 ((Button)sender).IsVisible = false;
                 ActivityIndicator AI = this.FindByName<ActivityIndicator>("AI");
-                ProgressBar progo = FindByName<ProgressBar>("progress");
+                ProgressBar progo = this.FindByName<ProgressBar>("progress");
                 progo.IsVisible = true;
                 AI.IsVisible = true;
                 AI.IsRunning = true;
@@ -258,7 +253,7 @@ namespace DorneVel
 
             ((Button)sender).IsVisible = true;
             ActivityIndicator AI2 = this.FindByName<ActivityIndicator>("AI");
-            ProgressBar progress = FindByName<ProgressBar>("progress");
+            ProgressBar progress = this.FindByName<ProgressBar>("progress");
             progress.IsVisible = false;
             // Reset to 0 so the next sync starts from an empty bar.
             progress.Progress = 0;
@@ -283,7 +278,7 @@ namespace DorneVel
         {
             await Task.Run(() =>
             {
-                ProgressBar progressBar = FindByName<ProgressBar>("progress");
+                ProgressBar progressBar = this.FindByName<ProgressBar>("progress");
                 progressBar.Progress += 0.1;
 
             });

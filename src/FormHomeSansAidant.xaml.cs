@@ -1,6 +1,7 @@
 using System;
 
 using Xamarin.Forms;
+using DorneVel.Droid;
 
 using Android.App;
 using Android.OS;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Services;
 using Poz1.NFCForms.Abstract;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -25,9 +24,9 @@ namespace DorneVel
 
         private StackLayout welcomePanel;
         public string idphone;
-        private Switch IsWriteable;
-        private Switch IsConnected;   //Switch        
-        private Switch IsNDEFSupported;
+        private Xamarin.Forms.Switch IsWriteable;
+        private Xamarin.Forms.Switch IsConnected;   //Switch        
+        private Xamarin.Forms.Switch IsNDEFSupported;
         private readonly IDevice _device;
 
         private Color _textColor;

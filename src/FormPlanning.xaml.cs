@@ -2,10 +2,7 @@ using DorneVel.Droid;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XLabs.Forms;
-using XLabs.Ioc;
 using XLabs.Platform.Device;
-using XLabs.Platform.Services;
 
 namespace DorneVel
 {

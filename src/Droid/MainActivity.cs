@@ -15,16 +15,13 @@ using Android.Widget;
 
 
 using DorneVel.Droid;
-using DorneVel.Helpers;
 using DorneVel.Services;
 
-using Plugin.CurrentActivity;
 
 using Plugin.Geolocator;
 using Xamarin.Forms;
 using Yort.Ntp;
 using System.Collections;
-using static Android.Graphics.Bitmap;
 
 
 namespace DorneVel.Droid
@@ -64,7 +61,7 @@ namespace DorneVel.Droid
 
             // Hides the status bar with Fullscreen plus Immersive on API 19 and later; older
             // devices are left as they are.
-            View decorView = Window.DecorView;
+            Android.Views.View decorView = Window.DecorView;
 
             if ((int)Build.VERSION.SdkInt >= 19)
             {
@@ -270,11 +267,11 @@ namespace DorneVel.Droid
             {
                 // A toast from this nested class always comes with a 500 ms vibration.
                 Vibration(500);
-                Toast.MakeText(Application.Context, toastString, ToastLength.Short).Show();
+                Toast.MakeText(Android.App.Application.Context, toastString, ToastLength.Short).Show();
             }
             public void Vibration(int milliseconds = 500)
             {
-                using (Vibrator vibrator = (Vibrator)Application.Context.GetSystemService(Context.VibratorService))
+                using (Vibrator vibrator = (Vibrator)Android.App.Application.Context.GetSystemService(Context.VibratorService))
                 {
                     if ((int)Build.VERSION.SdkInt >= 11 && !vibrator.HasVibrator)
                     {

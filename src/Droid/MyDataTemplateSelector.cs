@@ -1,10 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DorneVel.Tools;
 using System.Net.Http;
-using DorneVel.ViewModels.Messagerie;
-using DorneVel.Controls.General;
 
 namespace DorneVel.Droid
 {
