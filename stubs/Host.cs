@@ -50,6 +50,8 @@ namespace Stubs
         public static void Start(Activity activity)
         {
             Stop();
+            // The app's personal folder (under HOME here) exists before the app starts, as on Android.
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             Main = new MainThread();
             Android.App.Application.Context = new Android.App.Application();
             Activity = activity;
@@ -73,6 +75,7 @@ namespace Stubs
             lock (alarms)
                 alarms.Clear();
             services.Clear();
+            Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync();
             Main?.Quit();
             Main = null;
             Activity = null;
