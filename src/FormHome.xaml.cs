@@ -215,8 +215,8 @@ namespace DorneVel
                     // fetched, and outgoing messages and time records are sent before reference
                     // data is pulled.
                     Mingod.doselectrefresh("CLEARPLAN");
-                    // Each step adds 0.1, and there are ten increments in total (two after
-                    // SYNCONTACT), so the bar reaches 1.0 at the end.
+                    // Each step adds 0.1, and there are ten increments in total (one after each
+                    // step), so the bar reaches 1.0 at the end.
                     increase();
                     Mingod.doselectrefresh("SYNCSALARIE");
                     increase();
@@ -231,7 +231,6 @@ namespace DorneVel
                     Mingod.doselectrefresh("SYNCMOTIFS");
                     increase();
                     Mingod.doselectrefresh("SYNCONTACT");
-                    increase();
                     increase();
                     Mingod.doselectrefresh("SYNCPLAN");
                     increase();

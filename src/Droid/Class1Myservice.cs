@@ -198,8 +198,8 @@ namespace DorneVel.Droid
                 {
                     string[] tabretour = retourconfaidant.Split('\t');
                     string mypapurl = "";
-                    // Field 14 holds the web-service address stored by updatetelws. It is written
-                    // even when empty, so an empty field 14 stores "".
+                    // Field 14 holds the structure name, stored by updatetelws as NomStruct. It is
+                    // written even when empty, so an empty field 14 stores "".
                     if (tabretour[14] != null)
                     {
                         if (tabretour[14].ToString().Replace("\n", "").TrimEnd() != "")
