@@ -180,7 +180,7 @@ namespace Tests
             OfficeRows("getsalarie", Row("MARTIN", "Paul", "B7", "", "A"), Row("PETIT", "Luc", "C3", "", "A"));
             OfficeRows("getclient", Row("C1", "DUPONT Jean", "", "1 rue Haute", "", "", "54000", "Nancy", "A"), Row("C2", "LEROY Anne", "", "", "", "", "", "", "A"));
             OfficeRows("getactes2", Row("T1", "Toilette", "1", "A"), Row("T2", "Repas", "0", "A"));
-            OfficeRows("getcontact", Row("Fils", "0601", "", "", "A", "F", "C1"), Row("Fille", "0602", "", "", "A", "F", "C1"));
+            OfficeRows("getcontact", Row("Fils", "0601", "", "", "A", "F", "C1"), Row("Fille", "0602", "", "", "A", "F", "C2"));
             OfficeRows("getsmotifs2", Row(5, 1, "R", "Retard", "A"), Row(6, 2, "R", "Absence", "A"));
             foreach (var step in steps)
                 service.doselectrefresh(step);
@@ -189,7 +189,7 @@ namespace Tests
             OfficeRows("getsalarie", Row("MARTIN", "Pierre", "B7", "", "M"), Row("PETIT", "Luc", "C3", "", "S"));
             OfficeRows("getclient", Row("C1", "DUPONT Jeanne", "", "2 rue Basse", "", "", "57000", "Metz", "M"), Row("C2", "", "", "", "", "", "", "", "S"));
             OfficeRows("getactes2", Row("T1", "Toilette complète", "0", "M"), Row("T2", "", "", "S"));
-            OfficeRows("getcontact", Row("Fils", "0611", "", "", "M", "F", "C1"), Row("Fille", "", "", "", "S", "", "C1"));
+            OfficeRows("getcontact", Row("Fils", "0611", "", "", "M", "F", "C1"), Row("Fille", "", "", "", "S", "", "C2"));
             OfficeRows("getsmotifs2", Row(5, 3, "R", "Retard important", "M"), Row(6, "", "", "", "S"));
             foreach (var step in steps)
                 service.doselectrefresh(step);

@@ -55,15 +55,20 @@ namespace Xamarin.Forms
             public void QuitApplication() { }
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 20));
 
+            // As a posted delay on Android: a delay already past runs at once; the callback runs again while it answers true.
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
+                var due = interval < TimeSpan.Zero ? TimeSpan.Zero : interval;
                 Timer timer = null;
                 timer = new Timer(_ => Host.Main.Post(() =>
                 {
-                    if (!callback())
+                    if (callback())
+                        timer.Change(due, Timeout.InfiniteTimeSpan);
+                    else
                         timer.Dispose();
-                }), null, interval, interval);
+                }), null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
                 Host.Keep(timer);
+                timer.Change(due, Timeout.InfiniteTimeSpan);
             }
         }
     }
