@@ -13,12 +13,13 @@ namespace DorneVel
         }
 
         /// <summary>
-        /// The sender must be the TELMsg itself; its ID selects the stored message to delete.
+        /// The sender is the context action's MenuItem; its BindingContext is the message row,
+        /// whose ID selects the stored message to delete.
         /// </summary>
         public void OnDelete(object sender, EventArgs e)
         {
             ClassDataBD data = new ClassDataBD();
-            int id = ((TELMsg)sender).ID;
+            int id = ((ViewModelMessagerie)((MenuItem)sender).BindingContext).ID;
             data.delMsg(id);
         }
     }
