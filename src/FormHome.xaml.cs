@@ -40,6 +40,7 @@ namespace DorneVel
             _viewmodel = vm;
             _viewmodel.RempliNbMsg();
             _viewmodel.RempliNbModifPlan();
+            _viewmodel.rempliNbPtgNonEnvoyes();
             _viewmodel.Heure = DateTime.Now.ToShortTimeString();
             // The clock ticks every second; System.Timers.Timer fires on a pool thread, so Heure
             // changes off the UI thread.
