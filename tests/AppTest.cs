@@ -22,7 +22,8 @@ namespace Tests
 
         protected AppTest()
         {
-            Home = Path.Combine(Path.GetTempPath(), "dornevel" + Guid.NewGuid().ToString("N").Substring(0, 10));
+            // No '0' in the name: the office's address must encode through cryptage, whose table has none.
+            Home = Path.Combine(Path.GetTempPath(), "dornevel" + Guid.NewGuid().ToString("N").Substring(0, 10).Replace('0', 'z'));
             Office = Path.Combine(Home, "office");
             Directory.CreateDirectory(Office);
             Environment.SetEnvironmentVariable("HOME", Home);
