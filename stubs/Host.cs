@@ -140,9 +140,7 @@ namespace Stubs
         {
             lock (alarms)
                 alarms.Add((operation, intervalMillis));
-            var timer = new Timer(_ => operation.Send(), null, Math.Max(0, triggerAtMillis - DateTimeOffset.Now.ToUnixTimeMilliseconds()), intervalMillis);
-            lock (timers)
-                timers.Add(timer);
+            Keep(new Timer(_ => operation.Send(), null, Math.Max(0, triggerAtMillis - DateTimeOffset.Now.ToUnixTimeMilliseconds()), intervalMillis));
         }
 
         /// <summary>The phone's clock reaches the next time of every repeating alarm: each fires once now.</summary>

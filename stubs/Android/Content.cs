@@ -73,7 +73,6 @@ namespace Android.Content
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
         readonly Dictionary<string, object> extras = new Dictionary<string, object>();
-        readonly List<string> categories = new List<string>();
 
         public Intent(string action) { Action = action; }
         public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
@@ -82,12 +81,12 @@ namespace Android.Content
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
         public Type Component { get; }
-        public ActivityFlags Flags { get; private set; }
         public Bundle Extras => extras.Count == 0 ? null : new Bundle();
 
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-        public Intent AddCategory(string category) { categories.Add(category); return this; }
+        // Flags and categories change nothing on the stand-in phone.
+        public Intent AddFlags(ActivityFlags flags) => this;
+        public Intent SetFlags(ActivityFlags flags) => this;
+        public Intent AddCategory(string category) => this;
         public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
         public Intent PutExtra(string name, byte[] value) { extras[name] = value; return this; }
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
