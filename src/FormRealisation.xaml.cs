@@ -206,8 +206,8 @@ namespace DorneVel
                 {
                     // Each act code is end-trimmed and followed by '#'. An act with a quantity
                     // gets the quantity appended right after its code. For example, "AB " and "CD"
-                    // with quantity "2" give "AB#CD2#". A failure mid-loop keeps the acts built so
-                    // far.
+                    // with quantity "2" give "AB#CD2#". An act whose quantity was left empty goes
+                    // out as its code alone.
                     foreach (ViewModelActes toto in _viewModel.ViewActe)
                     {
                         if (toto.ActSaiQte == false)
@@ -216,7 +216,7 @@ namespace DorneVel
                         }
                         else
                         {
-                            listedesactes = listedesactes + (toto.ActeCode).ToString().TrimEnd() + (toto.NbSaiQte).ToString().TrimEnd() + "#";
+                            listedesactes = listedesactes + (toto.ActeCode).ToString().TrimEnd() + (toto.NbSaiQte)?.ToString().TrimEnd() + "#";
                         }
                     }
 

@@ -140,6 +140,20 @@ namespace Tests
         }
 
         [Fact]
+        public void AnActWhoseQuantityIsLeftEmptyGoesOutAsItsCodeAndTheActsAfterItAreKept()
+        {
+            Client(c => c.AffacteFin = true);
+            Pointage("D");
+            Start();
+            Scan("Fin");
+            Assert.StartsWith("== FormSaiQte ==", Do("tap 5"));
+            Assert.Contains("[8] AB | Toilette | [9] Supprimer\n[10] CD | Courses | [11] Supprimer\n", Do("tap Valider"));
+            Do("tap 7");
+            Assert.StartsWith("== FormHome ==", Do("tap Valider"));
+            Assert.Equal("AB#CD#EF#", Last(2).listeActes);
+        }
+
+        [Fact]
         public void APartialEndWithEndScansOnlyEndsItsListWithP()
         {
             Client(c => { c.FinUniquement = true; c.AffacteFin = true; c.Partiel = true; });
