@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DorneVel;
 using DorneVel.Droid;
 using Stubs;
@@ -52,6 +53,22 @@ namespace Tests
         }
 
         protected string Do(string command) => Phone.Do(command);
+
+        /// <summary>Taps until the screen holds the text (the app works in the background meanwhile).</summary>
+        protected string Until(string text, string command = "screen")
+        {
+            var screen = Do(command);
+            for (var i = 0; i < 30 && !screen.Contains(text); i++)
+                screen = Do("screen");
+            return screen;
+        }
+
+        /// <summary>Waits up to 5 s for what the app does in the background.</summary>
+        protected static void Until(Func<bool> done)
+        {
+            for (var i = 0; i < 50 && !done(); i++)
+                Thread.Sleep(100);
+        }
 
         /// <summary>Writes the rows the office will answer for a method, each row's fields joined by tab.</summary>
         protected void OfficeRows(string method, params string[] rows) =>

@@ -27,7 +27,7 @@ namespace Tests
             Assert.Contains("[2] Supprimer\n[3] De:  | Bien reçu | ", screen);
             Assert.DoesNotContain("[4] Supprimer", screen);
             Assert.All(Messages(), m => Assert.True(m.Lu));
-            Assert.Contains("[4] De: Paul | Nouveau message | ", Do("wait 1"));
+            Assert.Contains("[4] De: Paul | Nouveau message | ", Until("[4] De: Paul", "wait 1"));
 
             Do("type 6 Bonjour");
             screen = Do("tap Envoyer");

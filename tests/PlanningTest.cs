@@ -52,7 +52,7 @@ namespace Tests
             Assert.StartsWith("== FormHomeSansAidant ==", screen);
             Assert.Contains(" (A12 - DURAND Marie | B7 - MARTIN Paul)", screen);
             Do("pick 1 1");
-            screen = Do("tap 2");
+            screen = Until("== FormHome ==", "tap 2");
             Assert.StartsWith("== FormHome ==", screen);
             Assert.Contains("MARTIN Paul", screen);
             Assert.Equal("B7", new ClassDataBD().GetTelConfig().TempCodeAidant);
@@ -67,12 +67,12 @@ namespace Tests
             Store(c => { c.CodeAidant = ""; c.TempCodeAidant = ""; });
             Start();
             Do("type 3 ZZ9");
-            var screen = Do("tap 4");
+            var screen = Until("ALERT", "tap 4");
             Assert.Contains("ALERT Erreur: Votre code intervenant inexistant [Ok]", screen);
             Assert.Equal("", new ClassDataBD().GetTelConfig().TempCodeAidant);
             Do("ok");
             Do("type 3 A12");
-            screen = Do("tap 4");
+            screen = Until("== FormHome ==", "tap 4");
             Assert.StartsWith("== FormHome ==", screen);
             Assert.Contains("DURAND Marie", screen);
             Assert.Equal("A12", new ClassDataBD().GetTelConfig().TempCodeAidant);
@@ -104,6 +104,8 @@ namespace Tests
             screen = Do("back");
             Assert.Contains("] Messagerie\n", screen);
             Assert.Contains("] Planning\n", screen);
+            // The message screen fetches a second after it opens, sending the unsent pointage: waits for that, so it does not run into the next test.
+            Until(() => new ClassDataBD().getPtgNonEnvoyes() == 0);
         }
 
         [Fact]
@@ -177,7 +179,7 @@ namespace Tests
             Assert.StartsWith("== FormFicheM ==", screen);
             Assert.Contains("Sonner deux fois\nClé chez la voisine\n", screen);
             Assert.DoesNotContain("Chien", screen);
-            screen = Do("tap Infos complémentaires");
+            screen = Until("Infos complémentaires", "tap Infos complémentaires");
             Assert.Contains("Chien au jardin\nDerniere synchro: ", screen);
             Assert.Contains("Dernière MAJ de la fiche: ", screen);
             Assert.Contains("C5\tAutre client", File.ReadAllText(Path.Combine(Office, "myplanfmissionmodal.txt")));
@@ -199,7 +201,7 @@ namespace Tests
             Start();
             var screen = Do("tap A propos");
             Assert.Contains("IMEI: 359881234567890\nNiveau batterie :85%\nMa structure\nVersion  :   3.1.0\n", screen);
-            Do("tap Resynchroniser les clients");
+            Until("Resynchroniser les clients", "tap Resynchroniser les clients");
             Assert.Equal(new[] { "C1 DUPONT Jean 54000 Nancy" }, new ClassDataBD().listplaide().Select(c => c.PLECode + " " + c.PLENomPrenom + " " + c.PleCP + " " + c.PleVill));
             Assert.StartsWith("== FormMdpIntune ==", Do("tap (image)"));
             Do("type 1 0000");

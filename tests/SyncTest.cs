@@ -16,15 +16,6 @@ namespace Tests
             Row(code, false, "N", false, false, 0, true, 0, false, 10, 30, raz, false, false, name, 0, 1, false, 0, false, false);
 
         protected Service1 Service() => new Service1 { Url = Office };
-
-        /// <summary>Taps until the screen holds the text (the app works in the background meanwhile).</summary>
-        protected string Until(string text, string command = "screen")
-        {
-            var screen = Do(command);
-            for (var i = 0; i < 30 && !screen.Contains(text); i++)
-                screen = Do("screen");
-            return screen;
-        }
     }
 
     public class FirstSetupTest : OfficeTest
@@ -91,7 +82,7 @@ namespace Tests
             var office = Task.Run(() => new StreamWriter(messages));
             Do("tap Synchroniser");
             Assert.True(office.Wait(TimeSpan.FromSeconds(60)));
-            var screen = Do("screen");
+            var screen = Until("(progress 90 %)");
             Assert.Contains("(busy)", screen);
             Assert.Contains("(progress 90 %)", screen);
             Assert.Contains("[1] Messagerie (disabled)", screen);

@@ -34,13 +34,6 @@ namespace Tests
         protected TELPointage[] Pointages() =>
             Bd.database.Table<TELPointage>().ToList().OrderBy(p => p.tickdateheure).ToArray();
 
-        /// <summary>Waits up to 5 s for what the app does in the background.</summary>
-        protected static void Until(Func<bool> done)
-        {
-            for (var i = 0; i < 50 && !done(); i++)
-                Thread.Sleep(100);
-        }
-
         protected TELPointage Last(int count)
         {
             Until(() => Pointages().Length >= count);
