@@ -2,9 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
 using DorneVel;
 using DorneVel.Droid;
 using DorneVel.Droid.weblorralio;
+using Stubs;
 using Xunit;
 
 namespace Tests
@@ -124,11 +127,23 @@ namespace Tests
 
     public class BackgroundSyncTest : OfficeTest
     {
+        /// <summary>Binds to the service as the activity does, to see it.</summary>
+        class Connection : Java.Lang.Object, IServiceConnection
+        {
+            public Class1Myservice Service;
+            public void OnServiceConnected(ComponentName name, IBinder service) => Service = ((DemoServiceBinder)service).GetDemoService();
+            public void OnServiceDisconnected(ComponentName name) { }
+        }
+
         [Fact]
         public void TheThirdStartOfTheServiceSyncs()
         {
             Store();
             Start();
+            // The alarm's first time is past, so a timer on the pool starts the service once: waits for that start.
+            var connection = new Connection();
+            Host.Activity.BindService(new Intent("DorneVel.Class1Myservice"), connection, Bind.AutoCreate);
+            Until(() => connection.Service?.fisrtpass == 1);
             OfficeRows("getmessage2", Row("Bonjour", "", "2016-03-01 09:30:00", "Bureau"));
             Do("alarm");
             Assert.DoesNotContain("[toast] Service OK", PrintedLines());
