@@ -56,8 +56,8 @@ namespace DorneVel
             device = DependencyService.Get<INfcForms>();
             // Register for Event  
             device.NewTag += new EventHandler<NfcFormsTag>(HandleNewTag);
-            // These three handlers stay attached until the back button or a completed
-            // configuration removes them.
+            // These three handlers stay attached until the back button, a completed
+            // configuration or a failed one (before the page is replaced) removes them.
             device.TagConnected += device_TagConnected;
             device.TagDisconnected += device_TagDisconnected;
         }
@@ -283,6 +283,9 @@ namespace DorneVel
                         // Any failure in this block, including a null TelConfig, shows this alert
                         // and restarts the setup page with a fresh progress view model.
                         await DisplayAlert("Attention", "La récupération de TelConfig n'a pas abouti (IMEI du téléphone non enregistré dans la base de données ou problème réseau)", "Quitter");
+                        device.NewTag -= new EventHandler<NfcFormsTag>(HandleNewTag);
+                        device.TagConnected -= device_TagConnected;
+                        device.TagDisconnected -= device_TagDisconnected;
                         ViewModelProgressBar vmpb = new ViewModelProgressBar();
                         Xamarin.Forms.Application.Current.MainPage = new FormPremiereSynchro(vmpb);
 

@@ -68,6 +68,8 @@ namespace Tests
             Assert.StartsWith("== FormHome ==", screen);
             Assert.DoesNotContain("ALERT", screen);
             Assert.Single(new ClassDataBD().database.Table<TelConfig>().ToList());
+            // One row per scan that reached the office: the failed page no longer handles the retry.
+            Assert.Equal(2, new ClassDataBD().database.Table<Telws>().Count());
         }
     }
 
