@@ -279,9 +279,9 @@ namespace DorneVel
 		}
 
 		public int suppruncontact (string nomprenom, string plecode)
-		{	var productQuery = "select * from TELCONTACT where Plecode = ?";
+		{	var productQuery = "select * from TELCONTACT where Plecode = ? and NomPrenomContact = ?";
 
-			var a = database.Query<TELCONTACT> (productQuery, plecode).FirstOrDefault ();
+			var a = database.Query<TELCONTACT> (productQuery, plecode, nomprenom).FirstOrDefault ();
 			string ID = a.ID.ToString ();
 
 			database.Delete<TELCONTACT> (Int32.Parse (ID));
@@ -301,13 +301,14 @@ namespace DorneVel
 			try
 			{
 				var productQuery = "select * from TELPLANACTE where IDPLAN = ? and Numacte=?";
-				var a = database.Query<TELPLANACTE> (productQuery, code).FirstOrDefault ();
+				var a = database.Query<TELPLANACTE> (productQuery, int.Parse (id), code).FirstOrDefault ();
 
 				string idplan = a.IDPLAN.ToString ();
-				this.database.Delete<TELPLANACTE>(int.Parse(id));
+				this.database.Delete<TELPLANACTE>(a.IDPLAACT);
 			}
 			catch (Exception)
 			{
+				return 0;
 			}
 			return 1;
 		}
@@ -334,15 +335,15 @@ namespace DorneVel
 
 		public int updatetelcontact (string Nomprenom, string tel1, string tel2, string typecontact, string plecode)
 		{
-			var productQuery = "select * from TELCONTACT where Plecode = ?";
+			var productQuery = "select * from TELCONTACT where Plecode = ? and NomPrenomContact = ?";
 
-			var a = database.Query<TELCONTACT> (productQuery, plecode).FirstOrDefault ();
+			var a = database.Query<TELCONTACT> (productQuery, plecode, Nomprenom).FirstOrDefault ();
 
 			int id = 0;
-			id = a.ID;
-			string sid = a.ID.ToString ();
+			id = a?.ID ?? 0;
+			string sid = a?.ID.ToString ();
 			if (sid == null) {
-				var productQuery2 = "select * from TELCONTACT where Nomprenom = ?";
+				var productQuery2 = "select * from TELCONTACT where NomPrenomContact = ?";
 
 				var d = database.Query<TELCONTACT> (productQuery2, Nomprenom).FirstOrDefault ();
 
@@ -612,7 +613,7 @@ namespace DorneVel
 			loc.DateHeure = dateh;
 			loc.Latitude = latitude;
 			loc.Longitude = longitude;
-			loc.Envoye = false;
+			loc.Envoye = envoye;
 
 			database.Insert (loc);
 		}
@@ -900,9 +901,7 @@ namespace DorneVel
         public IEnumerable<TELPLANNING> getJoursDeTravail(string placode)
         {
 
-            ClassDataBD Data = new ClassDataBD();
-
-            int NbJours = Data.GetTelConfig().MessHisto;
+            int NbJours = GetTelConfig().MessHisto;
             DateTime dated = DateTime.Now.Date.AddDays(-NbJours);
             var tickdeb = dated.Ticks;
 

@@ -40,6 +40,8 @@ namespace DorneVel
 
         async void button_Click(object sender, EventArgs e)
         {
+            // Set when the reset fails, so the worker is told once the task is over.
+            bool fail = false;
 
            
             
@@ -72,10 +74,15 @@ namespace DorneVel
                     }
                     catch (Exception ex)
                     {
+                        fail = true;
                     }
 
                 });
 
+            if (fail)
+            {
+                await DisplayAlert("Erreur de synchro", "Réseau instable, réessayez ultérieurement", "OK");
+            }
             ((Button)sender).IsVisible = true;
             ActivityIndicator AI1 = this.FindByName<ActivityIndicator>("AI");
             AI1.IsVisible = false;

@@ -131,11 +131,12 @@ namespace DorneVel
                     try
                     {
                         // The call is attempted after the message is queued; a missing contact or
-                        // dialer failure is ignored so the alert itself is not lost.
+                        // dialer failure does not undo the alert itself, and the worker is told.
                         DependencyService.Get<IPhoneCall>().MakeQuickCall(monzotama.Telephone1);
                     }
                     catch
                     {
+                        await DisplayAlert("Erreur", "L'appel de détresse n'a pas pu être passé", "OK");
                     }
             }
 
@@ -272,11 +273,12 @@ namespace DorneVel
         }
 
         /// <summary>
-        /// Not awaited by its callers, so the bar moves in parallel with the sync steps.
+        /// Not awaited by its callers, so the bar moves in parallel with the sync steps. Each step
+        /// moves it on the main thread, one after the other, so none is lost.
         /// </summary>
         private async Task increase()
         {
-            await Task.Run(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 ProgressBar progressBar = this.FindByName<ProgressBar>("progress");
                 progressBar.Progress += 0.1;

@@ -57,6 +57,8 @@ namespace DorneVel
         /// </summary>
         async private void BTN_ValiderEntry_Click(object sender, EventArgs e)
         {
+            // Set when the configuration could not be saved, so the home screen is not opened.
+            bool fail = false;
             Device.BeginInvokeOnMainThread(() =>
             {
 
@@ -103,6 +105,7 @@ namespace DorneVel
                         }
                         catch (Exception)
                         {
+                            fail = true;
                         }
                     }
                 });
@@ -131,6 +134,11 @@ namespace DorneVel
                 ActivityIndicator ProgressIndicator = this.FindByName<ActivityIndicator>("AI");
                 ProgressIndicator.IsVisible = false;
                 ProgressIndicator.IsRunning = false;
+                if (fail)
+                {
+                    await DisplayAlert("Attention", "La récupération de TelConfig n'a pas abouti", "OK");
+                    return;
+                }
                 ViewModelHome vm = new ViewModelHome();
                 await Navigation.PushModalAsync(new FormHome(vm));
             }
@@ -138,6 +146,8 @@ namespace DorneVel
 
         async private void BTN_Valider_Click(object sender, EventArgs e)
         {
+            // Set when the configuration could not be saved, so the home screen is not opened.
+            bool fail = false;
             Device.BeginInvokeOnMainThread(() =>
             {
                 // Nothing happens without a selection; the same SelectedIndex check guards each of
@@ -174,6 +184,7 @@ namespace DorneVel
                     }
                     catch (Exception)
                     {
+                        fail = true;
                     }
 
                 }
@@ -184,6 +195,11 @@ namespace DorneVel
                 ActivityIndicator ProgressIndicator = this.FindByName<ActivityIndicator>("AI1");
                 ProgressIndicator.IsVisible = false;
                 ProgressIndicator.IsRunning = false;
+                if (fail)
+                {
+                    await DisplayAlert("Attention", "La récupération de TelConfig n'a pas abouti", "OK");
+                    return;
+                }
                 ViewModelHome VM = new ViewModelHome();
                 await Navigation.PushModalAsync(new FormHome(VM));
             }

@@ -25,7 +25,7 @@ namespace DorneVel
         private StackLayout welcomePanel;
         public string idphone;
         private Xamarin.Forms.Switch IsWriteable;
-        private Xamarin.Forms.Switch IsConnected;   //Switch        
+        private Xamarin.Forms.Switch IsConnected = new Xamarin.Forms.Switch();   //Switch        
         private Xamarin.Forms.Switch IsNDEFSupported;
         private readonly IDevice _device;
 
@@ -162,8 +162,12 @@ namespace DorneVel
                         // Plain tags hold "something#code". Example: "Text: A#1234 " splits on '#'
                         // to "Text: A" and "1234 ". TrimEnd gives "1234", which is wrapped as
                         // "@1234@", and removing the '@' characters gives "1234" again as
-                        // editedText. A tag with no '#' makes text[1] throw, and the async void
-                        // handler gives no caller a chance to catch it.
+                        // editedText. A tag with no '#' holds no client code, and the scan is
+                        // ignored apart from the vibration.
+                        if (text.Length < 2)
+                        {
+                            return;
+                        }
                         codeadmin = "@" + text[1].ToString().TrimEnd() + "@";
                         editedText = codeadmin.Replace("@", "");
                     }
@@ -192,7 +196,9 @@ namespace DorneVel
                                 if (lastpoint.type == "D")
                                 {
                                     // The worker confirms a second consecutive start. "Non"
-                                    // returns to the home page and records nothing.
+                                    // returns to the home page and records nothing. Both answers
+                                    // leave the page, so a scan while the prompt is open is ignored.
+                                    device.NewTag -= HandleNewTag;
                                     var result = await this.DisplayAlert("Information", "Vous avez enregistré 2 débuts, voulez-vous continuer ?", "Oui", "Non");
                                     if (result == true)
                                     {
@@ -664,7 +670,9 @@ namespace DorneVel
                                 {
                                     // The previous record is already an end, so the start of this
                                     // visit was never scanned. The worker confirms whether to go
-                                    // on anyway.
+                                    // on anyway. Both answers leave the page, so a scan while the
+                                    // prompt is open is ignored.
+                                    device.NewTag -= HandleNewTag;
                                     var result = await this.DisplayAlert("Information", "Vous avez oublié d'enregistrer le début de l'intervention, voulez-vous continuer?", "Oui", "Non");
                                     if (result == true)
                                     {

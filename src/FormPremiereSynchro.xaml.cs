@@ -33,7 +33,7 @@ namespace DorneVel
         /// </summary>
         public string idphone;
         private Switch IsWriteable;
-        private Switch IsConnected;
+        private Switch IsConnected = new Switch();
         private Switch IsNDEFSupported;
         private readonly IDevice _device;
         private ViewModelProgressBar _viewmodel;

@@ -19,15 +19,13 @@ namespace DorneVel
         public FormRepertoire(ViewModelUrgence vm)
         {
             InitializeComponent();
-            // If filling or sorting fails, an error is shown and the binding context is left
-            // unset.
+            _viewModel = vm;
+            BindingContext = _viewModel;
+            // If filling or sorting fails, an error is shown and the search still works.
             try
             {
                 vm.RempliClients();
                 vm.triContact();
-                _viewModel = vm;
-                
-                BindingContext = _viewModel;
 
             }
             catch

@@ -140,10 +140,10 @@ namespace DorneVel
                         }
                     }
                 }
-                // With no saved row this throws and is ignored, leaving PreviousNbMsg unchanged.
+                // With no saved row the count starts again from 0.
                 try
                 {
-                    PreviousNbMsg = SaveAPrenevoyer.nbNotif;
+                    PreviousNbMsg = SaveAPrenevoyer?.nbNotif ?? 0;
                 }
                 catch { }
             }
@@ -207,10 +207,10 @@ namespace DorneVel
                         }
                     }
                 }
-                // With no saved row this throws and is ignored, leaving PreviousPlan unchanged.
+                // With no saved row the count starts again from 0.
                 try
                 {
-                    PreviousPlan = saveAPrenevoyer.nbNotif;
+                    PreviousPlan = saveAPrenevoyer?.nbNotif ?? 0;
                 }
                 catch { }
             }

@@ -202,49 +202,44 @@ namespace DorneVel
             ClassDataBD bd = new ClassDataBD();
             if (Vmm != null)
             {
-                // When Vmm exists but is empty nothing is appended, so a screen that started with
-                // no messages gets none on later calls until Vmm is reset to null.
-                if (this.Vmm.Count != 0)
+                TelConfig config = bd.GetTelConfig();
+
+                foreach (TELMsg msgID in bd.getMsgrecu(config.TempCodeAidant))
                 {
-                    TelConfig config = bd.GetTelConfig();
-
-                    foreach (TELMsg msgID in bd.getMsgrecu(config.TempCodeAidant))
+                    // Matching is by ID only, so a message already shown is never refreshed
+                    // even if its read flag or text changed.
+                    if (Vmm.Where(x => x.ID == msgID.ID).FirstOrDefault() == null)
                     {
-                        // Matching is by ID only, so a message already shown is never refreshed
-                        // even if its read flag or text changed.
-                        if (Vmm.Where(x => x.ID == msgID.ID).FirstOrDefault() == null)
-                        {
-                            ViewModelMessagerie vmmessage = new ViewModelMessagerie();
+                        ViewModelMessagerie vmmessage = new ViewModelMessagerie();
 
-                            vmmessage.ID = msgID.ID;
-                            vmmessage.DateMSG = msgID.DateMSG;
-                            // Ticks give a plain number to sort on; one tick is 100 ns, so a
-                            // minute is 600,000,000 ticks.
-                            vmmessage.TickDateMsg = msgID.DateMSG.Ticks;
-                            vmmessage.Sens = msgID.Sens;
-                            vmmessage.TXTMsg = msgID.TXTMessage;
-                            vmmessage.Placode = msgID.placode;
-                            vmmessage.TypeRappel = msgID.TypeRappel;
-                            vmmessage.Emis = msgID.Emis;
-                            vmmessage.UserBO = "De: " + msgID.UserBO;
-                            vmmessage.Lu = msgID.Lu;
-                            // Reminders show white text on red; ordinary messages black text on
-                            // light grey.
-                            if (vmmessage.TypeRappel)
-                            {
-                                vmmessage.CouleurBack = Color.Red;
-                                vmmessage.CouleurTxt = Color.White;
-                            }
-                            else
-                            {
-                                vmmessage.CouleurBack = Color.FromHex("#D2D2D2");
-                                vmmessage.CouleurTxt = Color.Black;
-                            }
-                            // Every row gets 1 here; both branches must set the same fields so
-                            // appended rows look like the first load.
-                            vmmessage.Disposition = 1;
-                            Vmm.Add(vmmessage);
+                        vmmessage.ID = msgID.ID;
+                        vmmessage.DateMSG = msgID.DateMSG;
+                        // Ticks give a plain number to sort on; one tick is 100 ns, so a
+                        // minute is 600,000,000 ticks.
+                        vmmessage.TickDateMsg = msgID.DateMSG.Ticks;
+                        vmmessage.Sens = msgID.Sens;
+                        vmmessage.TXTMsg = msgID.TXTMessage;
+                        vmmessage.Placode = msgID.placode;
+                        vmmessage.TypeRappel = msgID.TypeRappel;
+                        vmmessage.Emis = msgID.Emis;
+                        vmmessage.UserBO = "De: " + msgID.UserBO;
+                        vmmessage.Lu = msgID.Lu;
+                        // Reminders show white text on red; ordinary messages black text on
+                        // light grey.
+                        if (vmmessage.TypeRappel)
+                        {
+                            vmmessage.CouleurBack = Color.Red;
+                            vmmessage.CouleurTxt = Color.White;
                         }
+                        else
+                        {
+                            vmmessage.CouleurBack = Color.FromHex("#D2D2D2");
+                            vmmessage.CouleurTxt = Color.Black;
+                        }
+                        // Every row gets 1 here; both branches must set the same fields so
+                        // appended rows look like the first load.
+                        vmmessage.Disposition = 1;
+                        Vmm.Add(vmmessage);
                     }
                 }
             }

@@ -101,10 +101,10 @@ namespace Stubs
             }
         }
 
-        /// <summary>The one instance of the [Service] class whose [IntentFilter] names the intent's action.</summary>
+        /// <summary>The one instance of the [Service] class the intent names, else of the one whose [IntentFilter] names its action.</summary>
         static Service ServiceFor(Intent intent)
         {
-            var type = AppDomain.CurrentDomain.GetAssemblies()
+            var type = intent.Component ?? AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
                 .FirstOrDefault(t => typeof(Service).IsAssignableFrom(t) && t.GetCustomAttribute<ServiceAttribute>() != null
                     && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
@@ -118,8 +118,11 @@ namespace Stubs
             }
         }
 
+        /// <summary>As on Android 5.0 (the stand-in phone's version) and later, a service is bound only through an explicit intent.</summary>
         internal static bool BindService(Context context, Intent intent, IServiceConnection connection)
         {
+            if (intent.Component == null)
+                throw new Java.Lang.IllegalArgumentException("Service Intent must be explicit: " + intent.Action);
             var service = ServiceFor(intent);
             if (service == null)
                 return false;
@@ -141,6 +144,13 @@ namespace Stubs
             lock (alarms)
                 alarms.Add((operation, intervalMillis));
             Keep(new Timer(_ => operation.Send(), null, Math.Max(0, triggerAtMillis - DateTimeOffset.Now.ToUnixTimeMilliseconds()), intervalMillis));
+        }
+
+        /// <summary>The pending intent a repeating alarm holds for the intent's service, as a NoCreate look-up finds it; else null.</summary>
+        internal static PendingIntent PendingAlarm(Intent intent)
+        {
+            lock (alarms)
+                return alarms.Select(a => a.operation).FirstOrDefault(p => p.Intent.Component == intent.Component && p.Intent.Action == intent.Action);
         }
 
         /// <summary>The phone's clock reaches the next time of every repeating alarm: each fires once now.</summary>

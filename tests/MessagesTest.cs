@@ -123,6 +123,11 @@ namespace Tests
             Assert.Equal(new[] { text + "9999-9999", text + 48.5 + "-" + 6.25 }, OfficeReceived("sendmessage2").Select(l => l.Split('\t')[4]));
             Assert.All(Messages(), m => Assert.True(m.Emis && m.Sens == "E"));
             Assert.Equal(2, PrintedLines().Count(l => l == "[start] android.intent.action.CALL tel:0699"));
+            // Without a distress contact the alert still goes out, and the worker is told the call was not placed.
+            new ClassDataBD().database.DeleteAll<TELCONTACT>();
+            Do("tap DATI");
+            Assert.Contains("ALERT Erreur: L'appel de détresse n'a pas pu être passé [OK]", Until("ALERT", "yes"));
+            Assert.Equal(3, OfficeReceived("sendmessage2").Length);
         }
 
         [Fact]
@@ -150,13 +155,18 @@ namespace Tests
         public void TheDirectorySearchesDialsAndOpensAContact()
         {
             Store(c => { c.TelTout = true; c.DetailClient = 1; });
+            Start();
+            // An empty directory cannot be sorted: the error is shown, and the search still works.
+            Assert.Contains("ALERT Erreur: Erreur de récupération du répertoire [OK]", Do("tap Répertoire"));
+            Do("ok");
+            Assert.StartsWith("== FormRepertoire ==", Do("type 1 u"));
+            Do("back");
             var bd = new ClassDataBD();
             bd.inserttelacte("Martin Paul", "0622", "", "C", "P2");
             bd.inserttelacte("Dupont Jean", "0611", "0612", "C", "P1");
             bd.inserttelacte("Bureau", "0380", "", "S", "");
             bd.inserttelacte("SAMU", "15", "", "U", "");
             bd.insertPlAide("P1", "MARTIN Luc", "3 rue Haute", "", "", "57000", "Metz");
-            Start();
             var all = "[2] Tous les contacts\n[3] Composer\n-- B --\n[4] Bureau\n-- D --\n[5] Dupont Jean\n-- M --\n[6] Martin Paul\n";
             Assert.EndsWith(all, Do("tap Répertoire"));
             Assert.EndsWith("[3] Composer\n-- D --\n[4] Dupont Jean\n-- M --\n[5] Martin Paul\n", Do("type 1 u"));
@@ -177,6 +187,10 @@ namespace Tests
             bd.insertmessage(new DateTime(2024, 5, 2, 9, 0, 0), "R", "Rappel", true, 0, true, "Bureau", false, "A12");
             bd.insertmessage(new DateTime(2024, 5, 2, 9, 5, 0), "E", "Reçu", false, 0, true, null, true, "A12");
             bd.insertmessage(new DateTime(2024, 5, 2, 9, 6, 0), "R", "Autre aidant", false, 0, true, "Bureau", false, "B7");
+            // A list that first loaded empty takes the received messages that come later.
+            var empty = new ViewModelMessagerie { Vmm = new System.Collections.ObjectModel.ObservableCollection<ViewModelMessagerie>() };
+            empty.RempliMessages();
+            Assert.Equal(new[] { "Rappel" }, empty.Vmm.Select(m => m.TXTMsg));
             var vm = new ViewModelMessagerie();
             vm.RempliMessages();
             Assert.Equal(new[] { "Rappel", "Reçu" }, vm.Vmm.Select(m => m.TXTMsg));

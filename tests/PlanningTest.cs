@@ -51,7 +51,14 @@ namespace Tests
             var screen = Start();
             Assert.StartsWith("== FormHomeSansAidant ==", screen);
             Assert.Contains(" (A12 - DURAND Marie | B7 - MARTIN Paul)", screen);
+            // Without a stored configuration the worker is told, and the home screen does not open.
+            var bd = new ClassDataBD();
+            var config = bd.GetTelConfig();
+            bd.delconf();
             Do("pick 1 1");
+            Assert.Contains("ALERT Attention: La récupération de TelConfig n'a pas abouti [OK]", Until("ALERT", "tap 2"));
+            Assert.StartsWith("== FormHomeSansAidant ==", Do("ok"));
+            bd.database.Insert(config);
             screen = Until("== FormHome ==", "tap 2");
             Assert.StartsWith("== FormHome ==", screen);
             Assert.Contains("MARTIN Paul", screen);
@@ -71,7 +78,13 @@ namespace Tests
             Assert.Contains("ALERT Erreur: Votre code intervenant inexistant [Ok]", screen);
             Assert.Equal("", new ClassDataBD().GetTelConfig().TempCodeAidant);
             Do("ok");
+            var bd = new ClassDataBD();
+            var config = bd.GetTelConfig();
+            bd.delconf();
             Do("type 3 A12");
+            Assert.Contains("ALERT Attention: La récupération de TelConfig n'a pas abouti [OK]", Until("ALERT", "tap 4"));
+            Assert.StartsWith("== FormHomeSansAidant ==", Do("ok"));
+            bd.database.Insert(config);
             screen = Until("== FormHome ==", "tap 4");
             Assert.StartsWith("== FormHome ==", screen);
             Assert.Contains("DURAND Marie", screen);
@@ -209,6 +222,8 @@ namespace Tests
             Do("ok");
             Assert.StartsWith("== FormMdpIntune ==", Do("back"));
             Assert.StartsWith("== FormAPropos ==", Do("tap Fermer"));
+            Directory.Delete(Office, true);
+            Assert.Contains("ALERT Erreur de synchro: Réseau instable, réessayez ultérieurement [OK]", Until("ALERT", "tap Resynchroniser les clients"));
         }
 
         [Fact]
@@ -320,6 +335,15 @@ namespace Tests
             refresh();
             Assert.Equal(("Messagerie", "Planning"), (vm.NbMsg, vm.NbPlan));
             Assert.Equal(6, PrintedLines().Length);
+            // Once a row is deleted, a new count rises from nothing.
+            bd.updateNotif(2, "planning");
+            refresh();
+            bd.delNotif("planning");
+            refresh();
+            bd.database.Insert(new SaveNotifications { type = "message", nbNotif = 1 });
+            bd.database.Insert(new SaveNotifications { type = "planning", nbNotif = 1 });
+            refresh();
+            Assert.Equal(("Messagerie (1)", "Planning (1)"), (vm.NbMsg, vm.NbPlan));
         }
     }
 }

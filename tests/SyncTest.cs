@@ -144,7 +144,7 @@ namespace Tests
             Start();
             // The alarm's first time is past, so a timer on the pool starts the service once: waits for that start.
             var connection = new Connection();
-            Host.Activity.BindService(new Intent("DorneVel.Class1Myservice"), connection, Bind.AutoCreate);
+            Host.Activity.BindService(new Intent(Host.Activity, typeof(Class1Myservice)), connection, Bind.AutoCreate);
             Until(() => connection.Service?.fisrtpass == 1);
             OfficeRows("getmessage2", Row("Bonjour", "", "2016-03-01 09:30:00", "Bureau"));
             Do("alarm");
@@ -153,7 +153,7 @@ namespace Tests
             Assert.Contains("[toast] Service OK", PrintedLines());
             for (var i = 0; i < 30 && !File.Exists(Path.Combine(Office, "getmessage2.sent")); i++)
                 Do("wait 0.5");
-            Assert.Contains("Bonjour", new ClassDataBD().getMsgrecu("A12").Select(m => m.TXTMessage));
+            Assert.Equal(new[] { "Bienvenue", "Bonjour" }, new ClassDataBD().getMsgrecu("A12").Select(m => m.TXTMessage));
         }
     }
 
@@ -188,7 +188,7 @@ namespace Tests
             OfficeRows("getsalarie", Row("MARTIN", "Paul", "B7", "", "A"), Row("PETIT", "Luc", "C3", "", "A"));
             OfficeRows("getclient", Row("C1", "DUPONT Jean", "", "1 rue Haute", "", "", "54000", "Nancy", "A"), Row("C2", "LEROY Anne", "", "", "", "", "", "", "A"));
             OfficeRows("getactes2", Row("T1", "Toilette", "1", "A"), Row("T2", "Repas", "0", "A"));
-            OfficeRows("getcontact", Row("Fils", "0601", "", "", "A", "F", "C1"), Row("Fille", "0602", "", "", "A", "F", "C2"));
+            OfficeRows("getcontact", Row("Fils", "0601", "", "", "A", "F", "C1"), Row("Voisin", "0603", "", "", "A", "F", "C1"), Row("Fille", "0602", "", "", "A", "F", "C2"), Row("Ami", "0604", "", "", "A", "F", "C2"));
             OfficeRows("getsmotifs2", Row(5, 1, "R", "Retard", "A"), Row(6, 2, "R", "Absence", "A"));
             foreach (var step in steps)
                 service.doselectrefresh(step);
@@ -197,14 +197,15 @@ namespace Tests
             OfficeRows("getsalarie", Row("MARTIN", "Pierre", "B7", "", "M"), Row("PETIT", "Luc", "C3", "", "S"));
             OfficeRows("getclient", Row("C1", "DUPONT Jeanne", "", "2 rue Basse", "", "", "57000", "Metz", "M"), Row("C2", "", "", "", "", "", "", "", "S"));
             OfficeRows("getactes2", Row("T1", "Toilette complète", "0", "M"), Row("T2", "", "", "S"));
-            OfficeRows("getcontact", Row("Fils", "0611", "", "", "M", "F", "C1"), Row("Fille", "", "", "", "S", "", "C2"));
+            // A client's contacts are told apart by their names.
+            OfficeRows("getcontact", Row("Fils", "0611", "", "", "M", "F", "C1"), Row("Voisin", "0613", "", "", "M", "F", "C1"), Row("Ami", "", "", "", "S", "", "C2"));
             OfficeRows("getsmotifs2", Row(5, 3, "R", "Retard important", "M"), Row(6, "", "", "", "S"));
             foreach (var step in steps)
                 service.doselectrefresh(step);
             Assert.Equal(new[] { "A12 DURAND Marie", "B7 MARTIN Pierre" }, bd.getPlAidant().Select(p => p.PLACode + " " + p.PLANomPrenom).OrderBy(p => p));
             Assert.Equal(new[] { "C1 DUPONT Jeanne 2 rue Basse 57000 Metz" }, bd.listplaide().Select(c => string.Join(" ", c.PLECode, c.PLENomPrenom, c.PleAd1, c.PleCP, c.PleVill)));
             Assert.Equal(new[] { "T1 Toilette complète False" }, bd.database.Table<TELACTE>().ToList().Select(a => a.Actecode + " " + a.ActeDesc + " " + a.ActSaiQte));
-            Assert.Equal(new[] { "Fils 0611" }, bd.database.Table<TELCONTACT>().ToList().Select(c => c.NomPrenomContact + " " + c.Telephone1));
+            Assert.Equal(new[] { "Fils 0611", "Voisin 0613", "Fille 0602" }, bd.database.Table<TELCONTACT>().ToList().Select(c => c.NomPrenomContact + " " + c.Telephone1));
             Assert.Equal(new[] { "5 3 Retard important" }, bd.database.Table<TELMotifRappel>().ToList().Select(m => m.ID + " " + m.OrdreMotif + " " + m.SujetDesc));
         }
 
@@ -246,6 +247,16 @@ namespace Tests
             Assert.Equal((0, 0), (bd.getMsgtosend().Count(), bd.GetPointagetosend().Count()));
             Assert.Contains("\tRappelez-moi\t", Assert.Single(OfficeReceived("sendmessage2")));
             Assert.Contains("\tA12\tC1\t", Assert.Single(OfficeReceived("sendpts2")));
+        }
+
+        [Fact]
+        public void ARefreshWithGpsReportingAndNoOfficeEndsQuietly()
+        {
+            Store(c => c.LocalisationGPS = 2);
+            Start();
+            Directory.Delete(Office, true);
+            service.dorefresh();
+            Assert.NotNull(new ClassDataBD().GetTelConfig());
         }
 
         [Fact]

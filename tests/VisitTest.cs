@@ -60,6 +60,9 @@ namespace Tests
             Start();
             Assert.Matches(@"^== FormDebFinInter ==\nDURAND Marie\n\d\d?:\d\d\n", Do("tap Enregistrement"));
             Assert.Contains("== FormNFC ==\nDébut", Do("tap Début"));
+            // A text with no '#' holds no client code: the scan is ignored.
+            Assert.StartsWith("== FormNFC ==", Do("scan hello"));
+            Assert.DoesNotContain(PrintedLines(), l => l.StartsWith("[crash]"));
             var screen = Do("scan x#C1");
             Assert.StartsWith("== FormHome ==", screen);
             var ptg = Last(1);

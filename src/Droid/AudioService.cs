@@ -15,14 +15,14 @@ namespace DorneVel.Droid
 
         /// <summary>
         /// Only the four known names play; any other name plays nothing but still returns true.
+        /// Each player releases itself once its sound has played.
         /// </summary>
         public bool PlayMp3File(string fileName)
         {
             switch (fileName)
             {
                 case "notif.mp3":
-                    // Each call makes a new player and drops the last one without releasing it, so
-                    // overlapping sounds can play at once.
+                    // Each call makes a new player, so overlapping sounds can play at once.
                     _mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.notif);
                     _mediaPlayer.Start();
                     break;
@@ -42,6 +42,8 @@ namespace DorneVel.Droid
                 default:
                     break;
             }
+            if (_mediaPlayer != null)
+                _mediaPlayer.Completion += (sender, e) => ((MediaPlayer)sender).Release();
             return true;
         }
 
@@ -52,6 +54,7 @@ namespace DorneVel.Droid
         {
             _mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.notif);
             _mediaPlayer.Start();
+            _mediaPlayer.Completion += (sender, e) => ((MediaPlayer)sender).Release();
             return true;
         }
     }

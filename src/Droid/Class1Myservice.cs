@@ -162,9 +162,8 @@ namespace DorneVel.Droid
         {
             NotificationManager notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
             Notification notification = new Notification(2130837655, "Information LorraLio");
-            // NoCreate returns no intent unless a matching one already exists, so the notification
-            // may have no tap action.
-            var pendingIntent = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(MainActivity)), PendingIntentFlags.NoCreate);
+            // Tapping the notification opens the app.
+            var pendingIntent = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(MainActivity)), 0);
             notification.SetLatestEventInfo(this, "Information LorraLio", "Service OK", pendingIntent);
             notificationManager.Notify(0, notification);
         }
@@ -174,7 +173,7 @@ namespace DorneVel.Droid
         {
             NotificationManager notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
             Notification notification = new Notification(2130837655, "Information LorraLio");
-            var pendingIntent = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(MainActivity)), PendingIntentFlags.NoCreate);
+            var pendingIntent = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(MainActivity)), 0);
             notification.SetLatestEventInfo(this, "Information LorraLio", messages, pendingIntent);
             notificationManager.Notify(0, notification);
         }
@@ -186,9 +185,10 @@ namespace DorneVel.Droid
         // Replaces the single local config row with the tab-separated record returned by
         // getconfigsalarie. An empty or whitespace reply leaves local config untouched. The record
         // needs at least 21 fields, and the int fields must parse. Otherwise the exception is
-        // swallowed, and if it comes after delconf, the old config is already gone.
+        // swallowed, and if it comes after delconf, the old config is put back.
         public void doconf(ClassDataBD bd, Service1 servi, string mastruct, string idphone, string codeaidantencours)
         {
+            TelConfig ancienneconfig = bd.GetTelConfig();
             try
             {
 
@@ -281,6 +281,10 @@ namespace DorneVel.Droid
             }
             catch (System.Exception e)
             {
+                if (ancienneconfig != null && bd.GetTelConfig() == null)
+                {
+                    bd.database.Insert(ancienneconfig);
+                }
             }
         }
         // Server rows are separated by \r and fields by \t. Each row may start with a stray \n,
@@ -439,7 +443,7 @@ namespace DorneVel.Droid
                                                     Allinfos[6].ToString().TrimEnd().Replace("\n", ""));
                                 break;
                             case "S":
-                                bd.suppruncontact(Allinfos[0].ToString().TrimEnd(), Allinfos[6].ToString().TrimEnd().Replace("\n", ""));
+                                bd.suppruncontact(Allinfos[0].ToString().TrimEnd().Replace("\n", ""), Allinfos[6].ToString().TrimEnd().Replace("\n", ""));
                                 break;
                         }
                     }
@@ -1004,7 +1008,7 @@ namespace DorneVel.Droid
                     // A position is sent only when LocalisationGPS is exactly 2. The fix waits at
                     // most 7000 ms for an accuracy of 50. On timeout or any other failure, 999/999
                     // is sent in place of coordinates, so the server still gets a record with the
-                    // current time.
+                    // current time, unless the server itself cannot be reached.
                     if (maconfig.LocalisationGPS == 2)
                     {
                         try
@@ -1018,7 +1022,13 @@ namespace DorneVel.Droid
                         }
                         catch
                         {
-                            servi.infotel(mastruct, idphone, codeaidantencours, DateTime.Now.ToString(), 999, 999);
+                            try
+                            {
+                                servi.infotel(mastruct, idphone, codeaidantencours, DateTime.Now.ToString(), 999, 999);
+                            }
+                            catch
+                            {
+                            }
                         }
                     }
                     // A placeholder "Bienvenue" message is stored when this staff code has no
@@ -1269,18 +1279,15 @@ namespace DorneVel.Droid
 
 
         // Shows a toast, then does the refresh on a new Java thread. On that thread the service
-        // first leaves the foreground and asks to stop itself, and only then calls dorefresh.
-        // dorefresh is async void, so the call returns at its first await, and its exceptions do
-        // not reach the catch here. The five-second sleep only holds the thread after the call has
-        // returned.
+        // calls dorefresh, and only then leaves the foreground and asks to stop itself.
+        // dorefresh is async void, so the call returns at its first await (the position wait when
+        // GPS reporting is on), and its exceptions do not reach the catch here. The five-second
+        // sleep only holds the thread after the call has returned.
         public void DoWork()
         {
             ShowToast("Service OK");
             new Java.Lang.Thread(() =>
             {
-                StopForeground(true);
-
-                StopSelf();
                 try
                 {
                     dorefresh();
@@ -1288,6 +1295,9 @@ namespace DorneVel.Droid
                 catch (System.Exception e)
                 {
                 }
+                StopForeground(true);
+
+                StopSelf();
                 Java.Lang.Thread.Sleep(5000);
                 return;
             }

@@ -49,9 +49,9 @@ namespace DorneVel.Droid
 
         bool IsAlarmSet()
         {
-            // NoCreate returns null unless a matching broadcast PendingIntent already exists, so
-            // this only looks up and never creates.
-            return PendingIntent.GetBroadcast(this, 0, LorralioServiceIntent, PendingIntentFlags.NoCreate) != null;
+            // NoCreate returns null unless a matching service PendingIntent, the one the alarm was
+            // given, already exists, so this only looks up and never creates.
+            return PendingIntent.GetService(this, 0, LorralioServiceIntent, PendingIntentFlags.NoCreate) != null;
         }
 
         // Blocage barre de notification
@@ -96,8 +96,9 @@ namespace DorneVel.Droid
 
 
             // The same intent is used to bind, to look up the alarm and to build the repeating
-            // PendingIntent, so those steps all refer to the same service.
-            LorralioServiceIntent = new Intent("DorneVel.Class1Myservice");
+            // PendingIntent, so those steps all refer to the same service. It names the service's
+            // class, as Android 5.0 and later bind a service only through an explicit intent.
+            LorralioServiceIntent = new Intent(this, typeof(Class1Myservice));
 
             lorralioserviceConnection = new LorralioServiceConnection(this);
 

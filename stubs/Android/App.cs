@@ -84,7 +84,8 @@ namespace Android.App
         readonly bool service;
         public Intent Intent { get; }
 
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent, true);
+        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
+            flags.HasFlag(PendingIntentFlags.NoCreate) ? Host.PendingAlarm(intent) : new PendingIntent(context, intent, true);
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
             flags.HasFlag(PendingIntentFlags.NoCreate) ? null : new PendingIntent(context, intent, false);
         // No broadcast is ever registered here, so a NoCreate look-up finds none.

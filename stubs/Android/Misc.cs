@@ -39,7 +39,17 @@ namespace Android.Media
 
         public static MediaPlayer Create(Context context, int resourceId) => new MediaPlayer(Host.RawResourceName(resourceId));
 
-        public void Start() => Host.Print("[sound] " + name);
+        /// <summary>Raised on the main looper once the sound has played.</summary>
+        public event EventHandler Completion;
+
+        public void Start()
+        {
+            Host.Print("[sound] " + name);
+            Host.Main?.Post(() => Completion?.Invoke(this, EventArgs.Empty));
+        }
+
+        /// <summary>Frees the player; there is no native player to free here.</summary>
+        public void Release() { }
     }
 }
 

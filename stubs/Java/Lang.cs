@@ -21,6 +21,11 @@ namespace Java.Lang
         public NullPointerException(string message) : base(message) { }
     }
 
+    public class IllegalArgumentException : Exception
+    {
+        public IllegalArgumentException(string message) : base(message) { }
+    }
+
     public class NoSuchMethodException : Exception
     {
         public NoSuchMethodException(string message) : base(message) { }
