@@ -101,14 +101,11 @@ namespace Stubs
             }
         }
 
-        /// <summary>The one instance of the [Service] class the intent names, else of the one whose [IntentFilter] names its action.</summary>
+        /// <summary>The one instance of the [Service] class the intent names.</summary>
         static Service ServiceFor(Intent intent)
         {
-            var type = intent.Component ?? AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
-                .FirstOrDefault(t => typeof(Service).IsAssignableFrom(t) && t.GetCustomAttribute<ServiceAttribute>() != null
-                    && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
-            if (type == null)
+            var type = intent.Component;
+            if (type == null || !typeof(Service).IsAssignableFrom(type) || type.GetCustomAttribute<ServiceAttribute>() == null)
                 return null;
             lock (services)
             {
