@@ -29,9 +29,8 @@ namespace DorneVel
             InitializeComponent();
             _viewmodel = vm;
             // A view model whose Date was never set still holds the default date, so the planning
-            // opens on today. Day and month are both 01, so this parse gives the same date in
-            // either day/month order.
-            if (_viewmodel.Date == DateTime.Parse("01/01/0001"))
+            // opens on today.
+            if (_viewmodel.Date == DateTime.MinValue)
             {
                 _viewmodel.Date = DateTime.Now.Date;
             }

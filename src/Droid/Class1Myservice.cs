@@ -152,7 +152,7 @@ namespace DorneVel.Droid
         // replace each other.
         private void StartServiceInForeground()
         {
-            Notification notification = new Notification(2130837655, "Information LorraLio");
+            Notification notification = new Notification(Resource.Drawable.icon, "Information LorraLio");
             var pendingIntent = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(MainActivity)), 0);
             notification.SetLatestEventInfo(this, "Information LorraLio", "Service", pendingIntent);
             this.StartForeground(64, notification);
@@ -161,7 +161,7 @@ namespace DorneVel.Droid
         public void SendNotification()
         {
             NotificationManager notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
-            Notification notification = new Notification(2130837655, "Information LorraLio");
+            Notification notification = new Notification(Resource.Drawable.icon, "Information LorraLio");
             // Tapping the notification opens the app.
             var pendingIntent = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(MainActivity)), 0);
             notification.SetLatestEventInfo(this, "Information LorraLio", "Service OK", pendingIntent);
@@ -172,7 +172,7 @@ namespace DorneVel.Droid
         public void SendNotification(string messages)
         {
             NotificationManager notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
-            Notification notification = new Notification(2130837655, "Information LorraLio");
+            Notification notification = new Notification(Resource.Drawable.icon, "Information LorraLio");
             var pendingIntent = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(MainActivity)), 0);
             notification.SetLatestEventInfo(this, "Information LorraLio", messages, pendingIntent);
             notificationManager.Notify(0, notification);

@@ -63,7 +63,7 @@ namespace DorneVel.Droid
             // devices are left as they are.
             Android.Views.View decorView = Window.DecorView;
 
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 // Flags are OR-ed onto the current visibility so bits set elsewhere are kept.
                 int uiOptions = (int)decorView.SystemUiVisibility;
@@ -274,7 +274,7 @@ namespace DorneVel.Droid
             {
                 using (Vibrator vibrator = (Vibrator)Android.App.Application.Context.GetSystemService(Context.VibratorService))
                 {
-                    if ((int)Build.VERSION.SdkInt >= 11 && !vibrator.HasVibrator)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb && !vibrator.HasVibrator)
                     {
                         System.Console.WriteLine("Android device does not have vibrator.");
                         return;

@@ -23,7 +23,7 @@ namespace DorneVel.Droid
             {
                 // HasVibrator only exists from API 11, so older devices skip the check and rely on
                 // the catch below.
-                if ((int)Build.VERSION.SdkInt >= 11 && !vibrator.HasVibrator)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb && !vibrator.HasVibrator)
                 {
                     System.Console.WriteLine("Android device does not have vibrator.");
                     return;

@@ -8,7 +8,7 @@ namespace Android.OS
 {
     public class Bundle : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { Lollipop = 21 }
+    public enum BuildVersionCodes { Honeycomb = 11, Kitkat = 19, Lollipop = 21 }
 
     public static class Build
     {
