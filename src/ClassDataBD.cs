@@ -798,7 +798,7 @@ namespace DorneVel
 		{
 			// The comparison is trimmed and case-insensitive, so " TRUE " gives true and any other
 			// text gives false. A null val throws.
-			if (val.ToString ().Trim ().ToLower () == "true")
+			if (val.Trim ().ToLower () == "true")
 				return true;
 			else
 				return false;

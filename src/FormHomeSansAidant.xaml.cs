@@ -173,7 +173,7 @@ namespace DorneVel
                         cd.delTelConf();
                         // The worker code is the part of the picker text before the first '-',
                         // trimmed; e.g. "123 - NAME" gives "123".
-                        string cer = Pick.Items[Pick.SelectedIndex].ToString().Split('-')[0].Trim().TrimEnd();
+                        string cer = Pick.Items[Pick.SelectedIndex].Split('-')[0].Trim().TrimEnd();
                         // Same delete-then-insert rewrite as the code entry path, changing only
                         // the worker code.
                         cd.insertTelConfig("", tel.FinUniquement, tel.NFCouQR, tel.AffacteDebut, tel.AffacteFin, tel.PlNbAvant, tel.TelTout, tel.DureeTel, tel.SMS, tel.DelaiSynchro, tel.MessHisto, tel.RaZaFaire, tel.StopTel, tel.Partiel, cer, tel.LocalisationGPS,tel.DetailClient,tel.MotifMsg, tel.DelaiFinInter,tel.MesureActe,tel.PlanningBenef);

@@ -140,7 +140,7 @@ namespace DorneVel
 
                 if (macollection.Count != 0)
                 {
-                    var str = macollection[0].ToString();
+                    var str = macollection[0];
                     string[] text = str.Split('#');
                     string devi = _device.Id.ToString();
                     string editedText = "";
@@ -152,9 +152,9 @@ namespace DorneVel
                         // character '8', and the second piece is passed to cryptage.decrypte.
                         // Changing the tag format means changing this split and the decryption
                         // together.
-                        text = (macollection[0].ToString()).Split('8');
+                        text = macollection[0].Split('8');
                         cryptage myc = new cryptage();
-                        codeadmin = myc.decrypte(text[1].ToString().TrimEnd());
+                        codeadmin = myc.decrypte(text[1].TrimEnd());
                         editedText = codeadmin;
                     }
                     else
@@ -168,7 +168,7 @@ namespace DorneVel
                         {
                             return;
                         }
-                        codeadmin = "@" + text[1].ToString().TrimEnd() + "@";
+                        codeadmin = "@" + text[1].TrimEnd() + "@";
                         editedText = codeadmin.Replace("@", "");
                     }
 

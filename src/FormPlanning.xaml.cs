@@ -58,7 +58,7 @@ namespace DorneVel
                 // The second space-separated word of Duree must be an integer. For example, "x 45"
                 // gives 45. Any other shape throws, and the catch below ends the tap without
                 // opening the details.
-                int calculerdureeint = Convert.ToInt32((e.Item as ViewModelPlanning).Duree.ToString().Split(' ')[1]);
+                int calculerdureeint = Convert.ToInt32((e.Item as ViewModelPlanning).Duree.Split(' ')[1]);
                 string nomprenom = (e.Item as ViewModelPlanning).NomPrenomAide;
                 string horaire = (e.Item as ViewModelPlanning).HDeb;
                 DateTime ladate = (e.Item as ViewModelPlanning).DateDeb;

@@ -147,23 +147,23 @@ namespace DorneVel
                 // throws before anything is stored.
                 if (macollection.Count != 0)
                 {
-                    string[] test = (macollection[0]).ToString().Split('#');
+                    string[] test = macollection[0].Split('#');
                     string codestruc = "";
                     string webservice = "";
                     // A leading "$$$" marks an encrypted text, and both values then go through
                     // cryptage.decrypte.
-                    if ((macollection[0]).ToString().Replace("Text: ", "").StartsWith("$$$"))
+                    if (macollection[0].Replace("Text: ", "").StartsWith("$$$"))
                     {
-                        test = (macollection[0]).ToString().Split('8');
+                        test = macollection[0].Split('8');
                         cryptage crypte = new cryptage();
-                        codestruc = crypte.decrypte((test[0]).ToString().Replace("Text: ", "").Replace("$$$", ""));
-                        webservice = crypte.decrypte((test[4]).ToString());
+                        codestruc = crypte.decrypte(test[0].Replace("Text: ", "").Replace("$$$", ""));
+                        webservice = crypte.decrypte(test[4]);
                     }
                     else
                     {
-                        codestruc = (test[0]).ToString().Replace("Text: ", "");
+                        codestruc = test[0].Replace("Text: ", "");
                       
-                        webservice = (test[4]).ToString();
+                        webservice = test[4];
                     }
                     ClassDataBD bd = new ClassDataBD();
                     Telws tel = new Telws();

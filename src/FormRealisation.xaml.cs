@@ -212,11 +212,11 @@ namespace DorneVel
                     {
                         if (toto.ActSaiQte == false)
                         {
-                            listedesactes = listedesactes + (toto.ActeCode).ToString().TrimEnd() + "#";
+                            listedesactes = listedesactes + toto.ActeCode.TrimEnd() + "#";
                         }
                         else
                         {
-                            listedesactes = listedesactes + (toto.ActeCode).ToString().TrimEnd() + (toto.NbSaiQte)?.ToString().TrimEnd() + "#";
+                            listedesactes = listedesactes + toto.ActeCode.TrimEnd() + toto.NbSaiQte?.TrimEnd() + "#";
                         }
                     }
 

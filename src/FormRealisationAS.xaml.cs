@@ -96,7 +96,7 @@ namespace DorneVel
                     {
                         // No quantities here, only codes. For example, "AB " and "CD" give
                         // "AB#CD#".
-                        listedesactes = listedesactes + (toto.ActeCode).ToString().TrimEnd() + "#";
+                        listedesactes = listedesactes + toto.ActeCode.TrimEnd() + "#";
                     }
 
                 }

@@ -194,7 +194,7 @@ namespace DorneVel.Droid
 
 
                 string retourconfaidant = servi.getconfigsalarie(mastruct, idphone, codeaidantencours);
-                if (retourconfaidant.ToString().Trim() != "")
+                if (retourconfaidant.Trim() != "")
                 {
                     string[] tabretour = retourconfaidant.Split('\t');
                     string mypapurl = "";
@@ -202,9 +202,9 @@ namespace DorneVel.Droid
                     // written even when empty, so an empty field 14 stores "".
                     if (tabretour[14] != null)
                     {
-                        if (tabretour[14].ToString().Replace("\n", "").TrimEnd() != "")
+                        if (tabretour[14].Replace("\n", "").TrimEnd() != "")
                         {
-                            mypapurl = tabretour[14].ToString().Replace("\n", "").TrimEnd();
+                            mypapurl = tabretour[14].Replace("\n", "").TrimEnd();
                         }
                     }
                     // updatetelws runs before any int.Parse below, so the address is updated even
@@ -216,9 +216,9 @@ namespace DorneVel.Droid
                     // never field 0.
                     if (codeaidantencours != "")
                     {
-                        if (codeaidantencours.ToString().TrimEnd() != tabretour[0].ToString().TrimEnd())
+                        if (codeaidantencours.TrimEnd() != tabretour[0].TrimEnd())
                         {
-                            if (tabretour[0].ToString().TrimEnd() == "")
+                            if (tabretour[0].TrimEnd() == "")
                             {
                                 bd.delconf();
                                 bd.insertTelConfig(tabretour[0], bd.rtbool(tabretour[1]), tabretour[2],
@@ -228,8 +228,8 @@ namespace DorneVel.Droid
                                                     int.Parse(tabretour[9]), int.Parse(tabretour[10]),
                                                     bd.rtbool(tabretour[11]), bd.rtbool(tabretour[12]),
                                                     bd.rtbool(tabretour[13]), codeaidantencours,
-                                        int.Parse(tabretour[15].ToString()), int.Parse(tabretour[16].ToString()), bd.rtbool(tabretour[17]),
-                                        int.Parse(tabretour[18].ToString()), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
+                                        int.Parse(tabretour[15]), int.Parse(tabretour[16]), bd.rtbool(tabretour[17]),
+                                        int.Parse(tabretour[18]), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
                             }
                             else
                             {
@@ -241,8 +241,8 @@ namespace DorneVel.Droid
                                                     int.Parse(tabretour[9]), int.Parse(tabretour[10]),
                                                     bd.rtbool(tabretour[11]), bd.rtbool(tabretour[12]),
                                                     bd.rtbool(tabretour[13]), codeaidantencours,
-                                        int.Parse(tabretour[15].ToString()), int.Parse(tabretour[16].ToString()), bd.rtbool(tabretour[17]),
-                                        int.Parse(tabretour[18].ToString()), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
+                                        int.Parse(tabretour[15]), int.Parse(tabretour[16]), bd.rtbool(tabretour[17]),
+                                        int.Parse(tabretour[18]), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
                             }
                         }
                         else
@@ -255,8 +255,8 @@ namespace DorneVel.Droid
                                                 int.Parse(tabretour[9]), int.Parse(tabretour[10]),
                                                 bd.rtbool(tabretour[11]), bd.rtbool(tabretour[12]),
                                                 bd.rtbool(tabretour[13]), codeaidantencours,
-                                int.Parse(tabretour[15].ToString()), int.Parse(tabretour[16].ToString()), bd.rtbool(tabretour[17]),
-                                int.Parse(tabretour[18].ToString()), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
+                                int.Parse(tabretour[15]), int.Parse(tabretour[16]), bd.rtbool(tabretour[17]),
+                                int.Parse(tabretour[18]), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
                         }
                     }
                     else
@@ -269,8 +269,8 @@ namespace DorneVel.Droid
                                             int.Parse(tabretour[9]), int.Parse(tabretour[10]),
                                             bd.rtbool(tabretour[11]), bd.rtbool(tabretour[12]),
                                             bd.rtbool(tabretour[13]), codeaidantencours,
-                                int.Parse(tabretour[15].ToString()), int.Parse(tabretour[16].ToString()), bd.rtbool(tabretour[17]),
-                                int.Parse(tabretour[18].ToString()), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
+                                int.Parse(tabretour[15]), int.Parse(tabretour[16]), bd.rtbool(tabretour[17]),
+                                int.Parse(tabretour[18]), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
 
                     }
 
@@ -299,21 +299,21 @@ namespace DorneVel.Droid
             foreach (string ronde in tabressalarie)
             {
                 string[] Allinfos = ronde.Split('\t');
-                if (Allinfos[0].ToString().TrimEnd() != "")
+                if (Allinfos[0].TrimEnd() != "")
                 {
-                    switch (Allinfos[4].ToString().TrimEnd())
+                    switch (Allinfos[4].TrimEnd())
                     {
                         case "A":
                             TELPLAIDANT lemonplaid = new TELPLAIDANT();
-                            lemonplaid.PLANomPrenom = Allinfos[0].ToString().TrimEnd().Replace("\n", "") + " " + Allinfos[1].ToString().TrimEnd().Replace("\n", "");
-                            lemonplaid.PLACode = Allinfos[2].ToString().TrimEnd();
+                            lemonplaid.PLANomPrenom = Allinfos[0].TrimEnd().Replace("\n", "") + " " + Allinfos[1].TrimEnd().Replace("\n", "");
+                            lemonplaid.PLACode = Allinfos[2].TrimEnd();
                             bd.database.Insert(lemonplaid);
                             break;
                         case "M":
-                            bd.updatetelsalarie(Allinfos[0].ToString().TrimEnd().Replace("\n", "") + " " + Allinfos[1].ToString().TrimEnd().Replace("\n", ""), Allinfos[2].ToString().TrimEnd());
+                            bd.updatetelsalarie(Allinfos[0].TrimEnd().Replace("\n", "") + " " + Allinfos[1].TrimEnd().Replace("\n", ""), Allinfos[2].TrimEnd());
                             break;
                         case "S":
-                            bd.supprunplaidant(Allinfos[2].ToString().TrimEnd());
+                            bd.supprunplaidant(Allinfos[2].TrimEnd());
                             break;
                     }
                 }
@@ -328,33 +328,33 @@ namespace DorneVel.Droid
             foreach (string ronde in tabresclient)
             {
                 string[] Allinfos = ronde.Split('\t');
-                if (Allinfos[0].ToString().TrimEnd() != "")
+                if (Allinfos[0].TrimEnd() != "")
                 {
-                    switch (Allinfos[8].ToString().TrimEnd())
+                    switch (Allinfos[8].TrimEnd())
                     {
                         case "A":
                             TELPLAIDE client = new TELPLAIDE();
-                            client.PLECode = Allinfos[0].ToString().TrimEnd().Replace("\n", "");
-                            client.PLENomPrenom = Allinfos[1].ToString().TrimEnd().Replace("\n", "");
-                            client.PleAd1 = Allinfos[3].ToString().TrimEnd().Replace("\n", "");
-                            client.PleAd2 = Allinfos[4].ToString().TrimEnd().Replace("\n", "");
-                            client.PleAd3 = Allinfos[5].ToString().TrimEnd().Replace("\n", "");
-                            client.PleCP = Allinfos[6].ToString().TrimEnd().Replace("\n", "");
-                            client.PleVill = Allinfos[7].ToString().TrimEnd().Replace("\n", "");
+                            client.PLECode = Allinfos[0].TrimEnd().Replace("\n", "");
+                            client.PLENomPrenom = Allinfos[1].TrimEnd().Replace("\n", "");
+                            client.PleAd1 = Allinfos[3].TrimEnd().Replace("\n", "");
+                            client.PleAd2 = Allinfos[4].TrimEnd().Replace("\n", "");
+                            client.PleAd3 = Allinfos[5].TrimEnd().Replace("\n", "");
+                            client.PleCP = Allinfos[6].TrimEnd().Replace("\n", "");
+                            client.PleVill = Allinfos[7].TrimEnd().Replace("\n", "");
                             bd.database.Insert(client);
                             break;
                         case "M":
-                            bd.updatetelclient(Allinfos[1].ToString().TrimEnd().Replace("\n", ""),
-                                            Allinfos[0].ToString().TrimEnd().Replace("\n", ""),
-                                            Allinfos[3].ToString().TrimEnd().Replace("\n", ""),
-                                            Allinfos[4].ToString().TrimEnd().Replace("\n", ""),
-                                            Allinfos[5].ToString().TrimEnd().Replace("\n", ""),
-                                            Allinfos[6].ToString().TrimEnd().Replace("\n", ""),
-                                            Allinfos[7].ToString().TrimEnd().Replace("\n", ""));
+                            bd.updatetelclient(Allinfos[1].TrimEnd().Replace("\n", ""),
+                                            Allinfos[0].TrimEnd().Replace("\n", ""),
+                                            Allinfos[3].TrimEnd().Replace("\n", ""),
+                                            Allinfos[4].TrimEnd().Replace("\n", ""),
+                                            Allinfos[5].TrimEnd().Replace("\n", ""),
+                                            Allinfos[6].TrimEnd().Replace("\n", ""),
+                                            Allinfos[7].TrimEnd().Replace("\n", ""));
 
                             break;
                         case "S":
-                            bd.supprunclient(Allinfos[0].ToString().TrimEnd().Replace("\n", ""));
+                            bd.supprunclient(Allinfos[0].TrimEnd().Replace("\n", ""));
                             break;
                     }
                 }
@@ -367,17 +367,17 @@ namespace DorneVel.Droid
             foreach (string ronde in tabresacte)
             {
                 string[] Allinfos = ronde.Split('\t');
-                if (Allinfos[0].ToString().TrimEnd() != "")
+                if (Allinfos[0].TrimEnd() != "")
                 {
                     try
                     {
-                        switch (Allinfos[3].ToString().TrimEnd())
+                        switch (Allinfos[3].TrimEnd())
                         {
                             case "A":
                                 TELACTE acte = new TELACTE();
-                                acte.Actecode = Allinfos[0].ToString().TrimEnd().Replace("\n", "");
-                                acte.ActeDesc = Allinfos[1].ToString().TrimEnd();
-                                if (Allinfos[2].ToString().TrimEnd() == "1")
+                                acte.Actecode = Allinfos[0].TrimEnd().Replace("\n", "");
+                                acte.ActeDesc = Allinfos[1].TrimEnd();
+                                if (Allinfos[2].TrimEnd() == "1")
                                 {
                                     acte.ActSaiMesure = true;
                                     acte.ActSaiQte = true;
@@ -390,10 +390,10 @@ namespace DorneVel.Droid
                                 bd.database.Insert(acte);
                                 break;
                             case "M":
-                                bd.updatetelacte(Allinfos[0].ToString().TrimEnd(), Allinfos[1].ToString().TrimEnd(), bd.rtbool(Allinfos[2].ToString().TrimEnd()), bd.rtbool(Allinfos[2].ToString().TrimEnd()));
+                                bd.updatetelacte(Allinfos[0].TrimEnd(), Allinfos[1].TrimEnd(), bd.rtbool(Allinfos[2].TrimEnd()), bd.rtbool(Allinfos[2].TrimEnd()));
                                 break;
                             case "S":
-                                bd.supprunacte(Allinfos[0].ToString().TrimEnd());
+                                bd.supprunacte(Allinfos[0].TrimEnd());
                                 break;
                         }
                     }
@@ -416,34 +416,34 @@ namespace DorneVel.Droid
             foreach (string ronde in tabrescontact)
             {
                 string[] Allinfos = ronde.Split('\t');
-                if (Allinfos[0].ToString().TrimEnd() != "")
+                if (Allinfos[0].TrimEnd() != "")
                 {
                     try
                     {
-                        switch (Allinfos[4].ToString().TrimEnd())
+                        switch (Allinfos[4].TrimEnd())
                         {
                             case "A":
                                 TELCONTACT contact = new TELCONTACT();
-                                contact.NomPrenomContact = Allinfos[0].ToString().TrimEnd().Replace("\n", "");
-                                contact.Telephone1 = Allinfos[1].ToString().TrimEnd().Replace("\n", "");
-                                contact.Telephone2 = Allinfos[2].ToString().TrimEnd().Replace("\n", "");
-                                contact.TypeContact = Allinfos[5].ToString().TrimEnd().Replace("\n", "");
-                                contact.Plecode = Allinfos[6].ToString().TrimEnd().Replace("\n", "");
+                                contact.NomPrenomContact = Allinfos[0].TrimEnd().Replace("\n", "");
+                                contact.Telephone1 = Allinfos[1].TrimEnd().Replace("\n", "");
+                                contact.Telephone2 = Allinfos[2].TrimEnd().Replace("\n", "");
+                                contact.TypeContact = Allinfos[5].TrimEnd().Replace("\n", "");
+                                contact.Plecode = Allinfos[6].TrimEnd().Replace("\n", "");
                                 // FirstLetter is the first character of the name after '*' is
                                 // removed. An empty result makes Substring throw, and the row is
                                 // dropped by the catch below.
-                                contact.FirstLetter = Allinfos[0].ToString().Replace("*", "").Replace("\n", "").TrimEnd().Substring(0, 1);
+                                contact.FirstLetter = Allinfos[0].Replace("*", "").Replace("\n", "").TrimEnd().Substring(0, 1);
                                 bd.database.Insert(contact);
                                 break;
                             case "M":
-                                bd.updatetelcontact(Allinfos[0].ToString().TrimEnd().Replace("\n", ""),
-                                                    Allinfos[1].ToString().TrimEnd().Replace("\n", ""),
-                                                    Allinfos[2].ToString().TrimEnd().Replace("\n", ""),
-                                                    Allinfos[5].ToString().TrimEnd().Replace("\n", ""),
-                                                    Allinfos[6].ToString().TrimEnd().Replace("\n", ""));
+                                bd.updatetelcontact(Allinfos[0].TrimEnd().Replace("\n", ""),
+                                                    Allinfos[1].TrimEnd().Replace("\n", ""),
+                                                    Allinfos[2].TrimEnd().Replace("\n", ""),
+                                                    Allinfos[5].TrimEnd().Replace("\n", ""),
+                                                    Allinfos[6].TrimEnd().Replace("\n", ""));
                                 break;
                             case "S":
-                                bd.suppruncontact(Allinfos[0].ToString().TrimEnd().Replace("\n", ""), Allinfos[6].ToString().TrimEnd().Replace("\n", ""));
+                                bd.suppruncontact(Allinfos[0].TrimEnd().Replace("\n", ""), Allinfos[6].TrimEnd().Replace("\n", ""));
                                 break;
                         }
                     }
@@ -460,25 +460,25 @@ namespace DorneVel.Droid
             foreach (string ronde in tabresacte)
             {
                 string[] Allinfos = ronde.Split('\t');
-                if (Allinfos[0].ToString().TrimEnd() != "")
+                if (Allinfos[0].TrimEnd() != "")
                 {
                     try
                     {
-                        switch (Allinfos[4].ToString().TrimEnd())
+                        switch (Allinfos[4].TrimEnd())
                         {
                             case "A":
                                 TELMotifRappel motif = new TELMotifRappel();
-                                motif.ID = int.Parse(Allinfos[0].ToString().TrimEnd().Replace("\n", ""));
-                                motif.OrdreMotif = int.Parse(Allinfos[1].ToString().TrimEnd().Replace("\n", ""));
-                                motif.TypeMotif = Allinfos[2].ToString().TrimEnd().Replace("\n", "");
-                                motif.SujetDesc = Allinfos[3].ToString().TrimEnd().Replace("\n", "");
+                                motif.ID = int.Parse(Allinfos[0].TrimEnd().Replace("\n", ""));
+                                motif.OrdreMotif = int.Parse(Allinfos[1].TrimEnd().Replace("\n", ""));
+                                motif.TypeMotif = Allinfos[2].TrimEnd().Replace("\n", "");
+                                motif.SujetDesc = Allinfos[3].TrimEnd().Replace("\n", "");
                                 bd.database.Insert(motif);
                                 break;
                             case "M":
-                                bd.updatetelmotifs(int.Parse(Allinfos[0].ToString().TrimEnd().Replace("\n", "")), int.Parse(Allinfos[1].ToString().TrimEnd().Replace("\n", "")), Allinfos[3].ToString().TrimEnd().Replace("\n", ""), Allinfos[2].ToString().TrimEnd().Replace("\n", ""));
+                                bd.updatetelmotifs(int.Parse(Allinfos[0].TrimEnd().Replace("\n", "")), int.Parse(Allinfos[1].TrimEnd().Replace("\n", "")), Allinfos[3].TrimEnd().Replace("\n", ""), Allinfos[2].TrimEnd().Replace("\n", ""));
                                 break;
                             case "S":
-                                bd.supprunmotif(Allinfos[0].ToString().TrimEnd().Replace("\n", ""));
+                                bd.supprunmotif(Allinfos[0].TrimEnd().Replace("\n", ""));
                                 break;
                         }
                     }
@@ -499,22 +499,22 @@ namespace DorneVel.Droid
             foreach (string ronde in tabinfotech)
             {
                 string[] Allinfos = ronde.Split('\t');
-                if (Allinfos[0].ToString().TrimEnd() != "")
+                if (Allinfos[0].TrimEnd() != "")
                 {
                     try
                     {
-                        switch (Allinfos[2].ToString().TrimEnd())
+                        switch (Allinfos[2].TrimEnd())
                         {
                             case "A":
                                 TELPLAIDEINFO latech = new TELPLAIDEINFO();
-                                latech.FMinfotech = Allinfos[1].ToString().TrimEnd().Replace("\n", "");
+                                latech.FMinfotech = Allinfos[1].TrimEnd().Replace("\n", "");
                                 latech.FMdateMAJ = System.DateTime.Now;
                                 latech.FMsynchro = System.DateTime.Now;
-                                latech.FMaide = Allinfos[0].ToString().TrimEnd().Replace("\n", "");
+                                latech.FMaide = Allinfos[0].TrimEnd().Replace("\n", "");
                                 bd.database.Insert(latech);
                                 break;
                             case "M":
-                                bd.updatetelplaideinfo(Allinfos[0].ToString().TrimEnd().Replace("\n", ""), Allinfos[1].ToString().TrimEnd().Replace("\n", ""));
+                                bd.updatetelplaideinfo(Allinfos[0].TrimEnd().Replace("\n", ""), Allinfos[1].TrimEnd().Replace("\n", ""));
                                 break;
                         }
                     }
@@ -535,21 +535,21 @@ namespace DorneVel.Droid
             foreach (string ronde in tabinfotech)
             {
                 string[] Allinfos = ronde.Split('\t');
-                if (Allinfos[0].ToString().TrimEnd() != "")
+                if (Allinfos[0].TrimEnd() != "")
                 {
                     try
                     {
-                        switch (Allinfos[3].ToString().TrimEnd())
+                        switch (Allinfos[3].TrimEnd())
                         {
                             case "A":
                                 TELPLAIDEACCESS latech = new TELPLAIDEACCESS();
-                                latech.FMaide = Allinfos[0].ToString().TrimEnd().Replace("\n", "");
-                                latech.FMclescode = Allinfos[1].ToString().TrimEnd().Replace("\n", "");
-                                latech.FMindications = Allinfos[2].ToString().TrimEnd().Replace("\n", "");
+                                latech.FMaide = Allinfos[0].TrimEnd().Replace("\n", "");
+                                latech.FMclescode = Allinfos[1].TrimEnd().Replace("\n", "");
+                                latech.FMindications = Allinfos[2].TrimEnd().Replace("\n", "");
                                 bd.database.Insert(latech);
                                 break;
                             case "M":
-                                bd.updatetelaideaccess(Allinfos[0].ToString().TrimEnd().Replace("\n", ""), Allinfos[2].ToString().TrimEnd().Replace("\n", ""), Allinfos[1].ToString().TrimEnd().Replace("\n", ""));
+                                bd.updatetelaideaccess(Allinfos[0].TrimEnd().Replace("\n", ""), Allinfos[2].TrimEnd().Replace("\n", ""), Allinfos[1].TrimEnd().Replace("\n", ""));
                                 break;
                             case "S":
                                 break;
@@ -576,29 +576,29 @@ namespace DorneVel.Droid
                 foreach (string ronde in tabresplanning)
                 {
                     string[] Allinfos = ronde.Split('\t');
-                    if (Allinfos[0].ToString().TrimEnd() != "")
+                    if (Allinfos[0].TrimEnd() != "")
                     {
                         try
                         {
-                            switch (Allinfos[8].ToString().TrimEnd())
+                            switch (Allinfos[8].TrimEnd())
                             {
                                 case "A":
                                     TELPLANNING lemonplanning = new TELPLANNING();
-                                    lemonplanning.Plecode = Allinfos[0].ToString().TrimEnd().Replace("\n", "");
+                                    lemonplanning.Plecode = Allinfos[0].TrimEnd().Replace("\n", "");
                                     lemonplanning.Placode = codeaidantencours;
-                                    lemonplanning.DateDeb = DateTime.Parse(Allinfos[5].ToString().TrimEnd());
+                                    lemonplanning.DateDeb = DateTime.Parse(Allinfos[5].TrimEnd());
                                     // Worked example: start 2016-03-01 09:30 with duration 45
                                     // gives tickJour = ticks of 2016-03-01 00:00, tickdatedeb =
                                     // ticks of 09:30, and tickdatefin = ticks of 10:15.
-                                    lemonplanning.tickJour = DateTime.Parse(Allinfos[5].ToString().TrimEnd()).Date.Ticks;
+                                    lemonplanning.tickJour = DateTime.Parse(Allinfos[5].TrimEnd()).Date.Ticks;
                                     lemonplanning.tickdatefin = DateTime.Parse(Allinfos[5]).AddMinutes(int.Parse((Allinfos[6]))).Ticks;
-                                    lemonplanning.tickdatedeb = DateTime.Parse(Allinfos[5].ToString().TrimEnd()).Ticks;
-                                    lemonplanning.DureePrest = int.Parse(Allinfos[6].ToString().TrimEnd());
+                                    lemonplanning.tickdatedeb = DateTime.Parse(Allinfos[5].TrimEnd()).Ticks;
+                                    lemonplanning.DureePrest = int.Parse(Allinfos[6].TrimEnd());
 
                                     bd.database.Insert(lemonplanning);
                                     break;
                                 case "S":
-                                    bd.supprunplan(codeaidantencours, Allinfos[0].ToString().TrimEnd().Replace("\n", ""), DateTime.Parse(Allinfos[5].ToString().TrimEnd()));
+                                    bd.supprunplan(codeaidantencours, Allinfos[0].TrimEnd().Replace("\n", ""), DateTime.Parse(Allinfos[5].TrimEnd()));
                                     cptsuppr++;
                                     break;
                             }
@@ -635,22 +635,22 @@ namespace DorneVel.Droid
                 foreach (string ronde in tabresplanning)
                 {
                     string[] Allinfos = ronde.Split('\t');
-                    if (Allinfos[0].ToString().TrimEnd() != "")
+                    if (Allinfos[0].TrimEnd() != "")
                     {
-                        switch (Allinfos[8].ToString().TrimEnd())
+                        switch (Allinfos[8].TrimEnd())
                         {
                             case "A":
                                 TELPLANNING lemonplanning = new TELPLANNING();
-                                lemonplanning.Plecode = Allinfos[0].ToString().TrimEnd().Replace("\n", "");
+                                lemonplanning.Plecode = Allinfos[0].TrimEnd().Replace("\n", "");
                                 lemonplanning.Placode = codeaidantencours;
-                                lemonplanning.DateDeb = DateTime.Parse(Allinfos[5].ToString().TrimEnd());
-                                lemonplanning.tickJour = DateTime.Parse(Allinfos[5].ToString().TrimEnd()).Date.Ticks;
+                                lemonplanning.DateDeb = DateTime.Parse(Allinfos[5].TrimEnd());
+                                lemonplanning.tickJour = DateTime.Parse(Allinfos[5].TrimEnd()).Date.Ticks;
                                 lemonplanning.tickdatefin = DateTime.Parse(Allinfos[5]).AddMinutes(int.Parse((Allinfos[6]))).Ticks;
-                                lemonplanning.tickdatedeb = DateTime.Parse(Allinfos[5].ToString().TrimEnd()).Ticks;
-                                lemonplanning.DureePrest = int.Parse(Allinfos[6].ToString().TrimEnd());
+                                lemonplanning.tickdatedeb = DateTime.Parse(Allinfos[5].TrimEnd()).Ticks;
+                                lemonplanning.DureePrest = int.Parse(Allinfos[6].TrimEnd());
                                 if (Allinfos.Count() > 9)
                                 {
-                                    lemonplanning.Couleur = Allinfos[9].ToString();
+                                    lemonplanning.Couleur = Allinfos[9];
                                 }
                                 else
                                 {
@@ -659,7 +659,7 @@ namespace DorneVel.Droid
                                 bd.database.Insert(lemonplanning);
                                 break;
                             case "S":
-                                bd.supprunplan(codeaidantencours, Allinfos[0].ToString().TrimEnd().Replace("\n", ""), DateTime.Parse(Allinfos[5].ToString().TrimEnd()));
+                                bd.supprunplan(codeaidantencours, Allinfos[0].TrimEnd().Replace("\n", ""), DateTime.Parse(Allinfos[5].TrimEnd()));
                                 break;
                         }
                     }
@@ -678,18 +678,18 @@ namespace DorneVel.Droid
             foreach (string ronde in tabresacte)
             {
                 string[] Allinfos = ronde.Split('\t');
-                if (Allinfos[0].ToString().TrimEnd() != "")
+                if (Allinfos[0].TrimEnd() != "")
                 {
-                    switch (Allinfos[4].ToString().TrimEnd())
+                    switch (Allinfos[4].TrimEnd())
                     {
                         case "A":
-                            int idplan = bd.GetPlanPourInterClientunique(codeaidantencours, Allinfos[0].ToString().TrimEnd().Replace("\n", ""), DateTime.Parse(Allinfos[1].ToString().TrimEnd())).IDPLAN;
+                            int idplan = bd.GetPlanPourInterClientunique(codeaidantencours, Allinfos[0].TrimEnd().Replace("\n", ""), DateTime.Parse(Allinfos[1].TrimEnd())).IDPLAN;
                             TELPLANACTE tache = new TELPLANACTE();
                             tache.IDPLAN = idplan;
                             tache.DureeTache = 0;
-                            tache.Numacte = Allinfos[2].ToString().TrimEnd().Replace("\n", "");
-                            tache.Observations = Allinfos[6].ToString().TrimEnd().Replace("\n", "");
-                            tache.DureeTache = int.Parse(Allinfos[5].ToString().TrimEnd().Replace("\n", ""));
+                            tache.Numacte = Allinfos[2].TrimEnd().Replace("\n", "");
+                            tache.Observations = Allinfos[6].TrimEnd().Replace("\n", "");
+                            tache.DureeTache = int.Parse(Allinfos[5].TrimEnd().Replace("\n", ""));
                             bd.database.Insert(tache);
                             break;
                         case "S":
@@ -748,16 +748,16 @@ namespace DorneVel.Droid
             foreach (string ronde in tabmesg)
             {
                 string[] Allinfos = ronde.Split('\t');
-                if (Allinfos[0].ToString().TrimEnd() != "")
+                if (Allinfos[0].TrimEnd() != "")
                 {
                     TELMsg msgint = new TELMsg();
-                    msgint.TXTMessage = Allinfos[0].ToString().TrimEnd().Replace("\n", "");
+                    msgint.TXTMessage = Allinfos[0].TrimEnd().Replace("\n", "");
                     msgint.Lu = false;
                     msgint.Sens = "R";
-                    msgint.UserBO = Allinfos[3].ToString().TrimEnd();
+                    msgint.UserBO = Allinfos[3].TrimEnd();
                     msgint.Emis = true;
                     msgint.placode = codeaidantencours;
-                    msgint.DateMSG = DateTime.Parse(Allinfos[2].ToString().TrimEnd());
+                    msgint.DateMSG = DateTime.Parse(Allinfos[2].TrimEnd());
                     msgint.tickDateMsg = msgint.DateMSG.Ticks;
                     msgint.TypeRappel = false;
                     bd.database.Insert(msgint);
@@ -852,16 +852,16 @@ namespace DorneVel.Droid
                 codeaidantencours = "";
                 if (getletelconfig != null)
                 {
-                    if (getletelconfig.CodeAidant.ToString().TrimEnd() == "")
+                    if (getletelconfig.CodeAidant.TrimEnd() == "")
                     {
-                        if (getletelconfig.TempCodeAidant.ToString().TrimEnd() != "")
+                        if (getletelconfig.TempCodeAidant.TrimEnd() != "")
                         {
-                            codeaidantencours = getletelconfig.TempCodeAidant.ToString();
+                            codeaidantencours = getletelconfig.TempCodeAidant;
                         }
                     }
                     else
                     {
-                        codeaidantencours = getletelconfig.CodeAidant.ToString();
+                        codeaidantencours = getletelconfig.CodeAidant;
                     }
                 }
                 switch (typedemande)
@@ -941,16 +941,16 @@ namespace DorneVel.Droid
                 string codeaidantencours = "";
                 if (getletelconfig != null)
                 {
-                    if (getletelconfig.CodeAidant.ToString().TrimEnd() == "")
+                    if (getletelconfig.CodeAidant.TrimEnd() == "")
                     {
-                        if (getletelconfig.TempCodeAidant.ToString().TrimEnd() != "")
+                        if (getletelconfig.TempCodeAidant.TrimEnd() != "")
                         {
-                            codeaidantencours = getletelconfig.TempCodeAidant.ToString();
+                            codeaidantencours = getletelconfig.TempCodeAidant;
                         }
                     }
                     else
                     {
-                        codeaidantencours = getletelconfig.CodeAidant.ToString();
+                        codeaidantencours = getletelconfig.CodeAidant;
                     }
                 }
 
@@ -988,16 +988,16 @@ namespace DorneVel.Droid
                 string codeaidantencours = "";
                 if (getletelconfig != null)
                 {
-                    if (getletelconfig.CodeAidant.ToString().TrimEnd() == "")
+                    if (getletelconfig.CodeAidant.TrimEnd() == "")
                     {
-                        if (getletelconfig.TempCodeAidant.ToString().TrimEnd() != "")
+                        if (getletelconfig.TempCodeAidant.TrimEnd() != "")
                         {
-                            codeaidantencours = getletelconfig.TempCodeAidant.ToString();
+                            codeaidantencours = getletelconfig.TempCodeAidant;
                         }
                     }
                     else
                     {
-                        codeaidantencours = getletelconfig.CodeAidant.ToString();
+                        codeaidantencours = getletelconfig.CodeAidant;
                     }
                 }
                 doconf(bd, servi, mastruct, idphone, codeaidantencours);
@@ -1078,16 +1078,16 @@ namespace DorneVel.Droid
                 string codeaidantencours = "";
                 if (getletelconfig != null)
                 {
-                    if (getletelconfig.CodeAidant.ToString().TrimEnd() == "")
+                    if (getletelconfig.CodeAidant.TrimEnd() == "")
                     {
-                        if (getletelconfig.TempCodeAidant.ToString().TrimEnd() != "")
+                        if (getletelconfig.TempCodeAidant.TrimEnd() != "")
                         {
-                            codeaidantencours = getletelconfig.TempCodeAidant.ToString();
+                            codeaidantencours = getletelconfig.TempCodeAidant;
                         }
                     }
                     else
                     {
-                        codeaidantencours = getletelconfig.CodeAidant.ToString();
+                        codeaidantencours = getletelconfig.CodeAidant;
                     }
                 }
                 doconf(bd, servi, mastruct, idphone, codeaidantencours);
@@ -1109,16 +1109,16 @@ namespace DorneVel.Droid
                 string codeaidantencours = "";
                 if (getletelconfig != null)
                 {
-                    if (getletelconfig.CodeAidant.ToString().TrimEnd() == "")
+                    if (getletelconfig.CodeAidant.TrimEnd() == "")
                     {
-                        if (getletelconfig.TempCodeAidant.ToString().TrimEnd() != "")
+                        if (getletelconfig.TempCodeAidant.TrimEnd() != "")
                         {
-                            codeaidantencours = getletelconfig.TempCodeAidant.ToString();
+                            codeaidantencours = getletelconfig.TempCodeAidant;
                         }
                     }
                     else
                     {
-                        codeaidantencours = getletelconfig.CodeAidant.ToString();
+                        codeaidantencours = getletelconfig.CodeAidant;
                     }
                 }
                 doconf(bd, servi, mastruct, idphone, codeaidantencours);
@@ -1135,16 +1135,16 @@ namespace DorneVel.Droid
                 bd.delall();
                 servi.nettspec(mastruct, idphone);
                 string retourconfaidant = servi.getconfigsalarie(mastruct, idphone, codeaidantencours);
-                if (retourconfaidant.ToString().Trim() != "")
+                if (retourconfaidant.Trim() != "")
                 {
                     string[] tabretour = retourconfaidant.Split('\t');
 
                     string mypapurl = "";
                     if (tabretour[14] != null)
                     {
-                        if (tabretour[14].ToString().Replace("\n", "").TrimEnd() != "")
+                        if (tabretour[14].Replace("\n", "").TrimEnd() != "")
                         {
-                            mypapurl = tabretour[14].ToString().Replace("\n", "").TrimEnd();
+                            mypapurl = tabretour[14].Replace("\n", "").TrimEnd();
                         }
                     }
                     bd.updatetelws(mypapurl);
@@ -1152,9 +1152,9 @@ namespace DorneVel.Droid
                     {
 
 
-                        if (codeaidantencours.ToString().TrimEnd() != tabretour[0].ToString().TrimEnd())
+                        if (codeaidantencours.TrimEnd() != tabretour[0].TrimEnd())
                         {
-                            if (tabretour[0].ToString().TrimEnd() == "")
+                            if (tabretour[0].TrimEnd() == "")
                             {
                                 bd.delconf();
                                 bd.insertTelConfig(tabretour[0], bd.rtbool(tabretour[1]), tabretour[2],
@@ -1164,8 +1164,8 @@ namespace DorneVel.Droid
                                                     int.Parse(tabretour[9]), int.Parse(tabretour[10]),
                                                     bd.rtbool(tabretour[11]), bd.rtbool(tabretour[12]),
                                                     bd.rtbool(tabretour[13]), codeaidantencours,
-                                        int.Parse(tabretour[15].ToString()), int.Parse(tabretour[16].ToString()), bd.rtbool(tabretour[17]),
-                                        int.Parse(tabretour[18].ToString()), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
+                                        int.Parse(tabretour[15]), int.Parse(tabretour[16]), bd.rtbool(tabretour[17]),
+                                        int.Parse(tabretour[18]), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
                             }
                             else
                             {
@@ -1177,8 +1177,8 @@ namespace DorneVel.Droid
                                                     int.Parse(tabretour[9]), int.Parse(tabretour[10]),
                                                     bd.rtbool(tabretour[11]), bd.rtbool(tabretour[12]),
                                                     bd.rtbool(tabretour[13]), codeaidantencours,
-                                        int.Parse(tabretour[15].ToString()), int.Parse(tabretour[16].ToString()), bd.rtbool(tabretour[17]),
-                                        int.Parse(tabretour[18].ToString()), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
+                                        int.Parse(tabretour[15]), int.Parse(tabretour[16]), bd.rtbool(tabretour[17]),
+                                        int.Parse(tabretour[18]), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
                             }
                         }
                         else
@@ -1191,8 +1191,8 @@ namespace DorneVel.Droid
                                                 int.Parse(tabretour[9]), int.Parse(tabretour[10]),
                                                 bd.rtbool(tabretour[11]), bd.rtbool(tabretour[12]),
                                                 bd.rtbool(tabretour[13]), codeaidantencours,
-                                int.Parse(tabretour[15].ToString()), int.Parse(tabretour[16].ToString()), bd.rtbool(tabretour[17]),
-                                int.Parse(tabretour[18].ToString()), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
+                                int.Parse(tabretour[15]), int.Parse(tabretour[16]), bd.rtbool(tabretour[17]),
+                                int.Parse(tabretour[18]), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
                         }
                     }
                     else
@@ -1205,8 +1205,8 @@ namespace DorneVel.Droid
                                             int.Parse(tabretour[9]), int.Parse(tabretour[10]),
                                             bd.rtbool(tabretour[11]), bd.rtbool(tabretour[12]),
                                             bd.rtbool(tabretour[13]), codeaidantencours,
-                                int.Parse(tabretour[15].ToString()), int.Parse(tabretour[16].ToString()), bd.rtbool(tabretour[17]),
-                                int.Parse(tabretour[18].ToString()), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
+                                int.Parse(tabretour[15]), int.Parse(tabretour[16]), bd.rtbool(tabretour[17]),
+                                int.Parse(tabretour[18]), bd.rtbool(tabretour[19]), bd.rtbool(tabretour[20]));
 
                     }
                 }
