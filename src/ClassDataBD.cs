@@ -177,7 +177,7 @@ namespace DorneVel
 
 		public SaveNotifications GetSaveNotification (string type)
 		{
-			SaveNotifications a = new SaveNotifications ();
+			SaveNotifications a;
 			var productQuery = "Select * from SaveNotifications where type = ?";
 			try {
 				a = database.Query<SaveNotifications> (productQuery, type).FirstOrDefault ();
@@ -259,9 +259,7 @@ namespace DorneVel
 			var productQuery = "select * from TELPLAIDANT where PLACode = ?";
 
 			var a = database.Query<TELPLAIDANT> (productQuery, placode).FirstOrDefault ();
-			string ID = a.ID.ToString ();
-
-			database.Delete<TELPLAIDANT> (Int32.Parse (ID));
+			database.Delete<TELPLAIDANT> (a.ID);
 
 			return 1;
 		}
@@ -271,9 +269,7 @@ namespace DorneVel
 			var productQuery = "select * from TELPLAIDE where PLECode = ?";
 
 			var a = database.Query<TELPLAIDE> (productQuery, plecode).FirstOrDefault ();
-			string ID = a.ID.ToString ();
-
-			database.Delete<TELPLAIDE> (Int32.Parse (ID));
+			database.Delete<TELPLAIDE> (a.ID);
 
 			return 1;
 		}
@@ -282,9 +278,7 @@ namespace DorneVel
 		{	var productQuery = "select * from TELCONTACT where Plecode = ? and NomPrenomContact = ?";
 
 			var a = database.Query<TELCONTACT> (productQuery, plecode, nomprenom).FirstOrDefault ();
-			string ID = a.ID.ToString ();
-
-			database.Delete<TELCONTACT> (Int32.Parse (ID));
+			database.Delete<TELCONTACT> (a.ID);
 
 			return 1;
 		}
@@ -303,7 +297,6 @@ namespace DorneVel
 				var productQuery = "select * from TELPLANACTE where IDPLAN = ? and Numacte=?";
 				var a = database.Query<TELPLANACTE> (productQuery, int.Parse (id), code).FirstOrDefault ();
 
-				string idplan = a.IDPLAN.ToString ();
 				this.database.Delete<TELPLANACTE>(a.IDPLAACT);
 			}
 			catch (Exception)
@@ -321,13 +314,11 @@ namespace DorneVel
 			// stored start, down to the second. If there is no match, a is null and the method
 			// throws.
 			var a = database.Query<TELPLANNING> (productQuery, placode, plecode, dateprest.Ticks).FirstOrDefault ();
-			String ID = a.IDPLAN.ToString ();
-
-			database.Delete<TELPLANNING> (Int32.Parse (ID));
+			database.Delete<TELPLANNING> (a.IDPLAN);
 			var productQuery2 = "select * from TELPLANACTE where IDPLAN = ?";
 
 			// This removes the tasks attached to the deleted plan so they do not outlive it.
-			foreach (TELPLANACTE b in database.Query<TELPLANACTE> (productQuery2, Int32.Parse(ID))) {
+			foreach (TELPLANACTE b in database.Query<TELPLANACTE> (productQuery2, a.IDPLAN)) {
 				database.Delete<TELPLANACTE> (b.IDPLAACT);
 			}
 			return 1;
@@ -339,17 +330,13 @@ namespace DorneVel
 
 			var a = database.Query<TELCONTACT> (productQuery, plecode, Nomprenom).FirstOrDefault ();
 
-			int id = 0;
-			id = a?.ID ?? 0;
-			string sid = a?.ID.ToString ();
-			if (sid == null) {
+			int id = a?.ID ?? 0;
+			if (a == null) {
 				var productQuery2 = "select * from TELCONTACT where NomPrenomContact = ?";
 
 				var d = database.Query<TELCONTACT> (productQuery2, Nomprenom).FirstOrDefault ();
 
-				id = 0;
 				id = d.ID;
-				string sid2 = d.ID.ToString ();
 			}
 			// Nomprenom must not be empty, because Substring(0, 1) throws on an empty string. The
 			// first letter is stored for alphabetical grouping.
@@ -367,7 +354,6 @@ namespace DorneVel
 		{
 			var productQuery = "select * from TELPLAIDEINFO where FMaide = ?";
 			var a = database.Query<TELPLAIDEINFO> (productQuery, client).FirstOrDefault ();
-			int id = a.ID;
 
 			// Apostrophes are replaced by spaces before saving, so the stored text never contains
 			// a single quote.
@@ -387,7 +373,6 @@ namespace DorneVel
 			try{
 				var productQuery = "select * from TELPLAIDEINFO where FMaide = ?";
 				var a = database.Query<TELPLAIDEINFO> (productQuery, client).FirstOrDefault ();
-				int id = a.ID;
 
 				a.FMsynchro = DateTime.Now;
 				this.database.Update (a);
@@ -402,9 +387,7 @@ namespace DorneVel
 
 			var a = database.Query<TELMotifRappel> (productQuery, idcodemotif).FirstOrDefault ();
 
-			int id = 0;
-			id = a.ID;
-			string sid = a.ID.ToString ();
+			int id = a.ID;
 			var request = "UPDATE TELMotifRappel SET OrdreMotif = ?, SujetDesc = ?, TypeMotif = ?  WHERE ID= ?";
 			var command = database.CreateCommand (request, ordre.ToString(), motif, typemotif, id.ToString ());
 			command.ExecuteNonQuery ();
@@ -419,9 +402,7 @@ namespace DorneVel
 
 			var a = database.Query<TELPLAIDEACCESS> (productQuery, idplecode).FirstOrDefault ();
 
-			int id = 0;
-			id = a.ID;
-			string sid = a.ID.ToString ();
+			int id = a.ID;
 			var request = "UPDATE TELPLAIDEACCESS SET FMindications = ?,FMclescode=?  WHERE ID= ?";
 			var command = database.CreateCommand (request, indic, cles, id.ToString ());
 			command.ExecuteNonQuery ();
@@ -436,9 +417,7 @@ namespace DorneVel
 
 			var a = database.Query<TELPLAIDANT> (productQuery, placode).FirstOrDefault ();
 
-			int id = 0;
-			id = a.ID;
-			string sid = a.ID.ToString ();
+			int id = a.ID;
 			// Nomprenom must be non-empty here for the same reason: Substring(0, 1) throws on an
 			// empty string.
 			string firstletter = Nomprenom.Substring (0, 1);
@@ -478,9 +457,7 @@ namespace DorneVel
 
 			var a = database.Query<TELPLAIDE> (productQuery, plecode).FirstOrDefault ();
 
-			int id = 0;
-			id = a.ID;
-			string sid = a.ID.ToString ();
+			int id = a.ID;
 			// The name must be non-empty, since Substring(0, 1) throws otherwise.
 			string firstletter = Nomprenom.Substring (0, 1);
 
@@ -498,9 +475,7 @@ namespace DorneVel
 
 			var a = database.Query<TELACTE> (productQuery, actecode).FirstOrDefault ();
 
-			int id = 0;
-			id = a.ID;
-			string sid = a.ID.ToString ();
+			int id = a.ID;
 			// Booleans are written as "1"/"0" text, matching how SQLite stores bool columns.
 			string saiqte = rtstringbool (actsaiqte);
 			string saimesure = rtstringbool (actsaimesure);
@@ -551,9 +526,7 @@ namespace DorneVel
 
 			var a = database.Query<TELACTE> (productQuery, actecode).FirstOrDefault ();
 
-			string id = a.ID.ToString ();
-
-			database.Delete<TELACTE> (Int32.Parse (id));
+			database.Delete<TELACTE> (a.ID);
 
 			return 1;
 		}

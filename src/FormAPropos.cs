@@ -21,8 +21,7 @@ namespace DorneVel
             this.Title = "A Propos";
             _vm = VM;
             _vm.rempliIMEI();
-            Image img = new Image();
-            img = this.FindByName<Image>("monimage");
+            Image img = this.FindByName<Image>("monimage");
  
        
             var TapGestureRecognizer = new TapGestureRecognizer();
@@ -56,7 +55,7 @@ namespace DorneVel
                 await Task.Run(() =>
                 {
                     try { 
-                        Service1 WS = new global::DorneVel.Droid.weblorralio.Service1();
+                        Service1 WS = new Service1();
                         
                         ClassDataBD mydb = new ClassDataBD();
                         mydb.delClients();

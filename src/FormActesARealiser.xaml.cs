@@ -55,7 +55,7 @@ namespace DorneVel
 
         public void itemtapped(object sender, ItemTappedEventArgs e)
         {
-            DisplayAlert("Observations", ((ViewModelActesARealiser)((ItemTappedEventArgs)e).Item).Observations, "OK");
+            DisplayAlert("Observations", ((ViewModelActesARealiser)e.Item).Observations, "OK");
         }
     }
 }

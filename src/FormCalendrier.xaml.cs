@@ -35,7 +35,6 @@ namespace DorneVel
             calendar = this.FindByName<Calendar>("cal1");
 
             ClassDataBD mybd = new ClassDataBD();
-            TelConfig myc = mybd.GetTelConfig();
 
             IEnumerable<TELPLANNING> lsp = mybd.getJoursDeTravail(_viewmodel.Placode);
 

@@ -56,8 +56,7 @@ namespace DorneVel
             { Visible2 = false; }
             else { Visible2 = true; }
             ClassDataBD mybd = new ClassDataBD();
-            TelConfig telconfig = new TelConfig();
-            telconfig = mybd.GetTelConfig();
+            TelConfig telconfig = mybd.GetTelConfig();
             if (telconfig.DetailClient == 1) { GIvisible = true; } else { GIvisible = false; }
 
             this.BindingContext = this;

@@ -34,8 +34,7 @@ namespace DorneVel
         void BTN_Deb_Click(object sender, EventArgs e)
         {
             ClassDataBD myc = new ClassDataBD();
-            TelConfig telconfig = new TelConfig();
-            telconfig = myc.GetTelConfig();
+            TelConfig telconfig = myc.GetTelConfig();
             if (telconfig.NFCouQR == "N")
             {
                 Navigation.PushModalAsync(new FormNFC("D"));
@@ -45,8 +44,7 @@ namespace DorneVel
         void BTN_Fin_Click(object sender, EventArgs e)
         {
             ClassDataBD myc = new ClassDataBD();
-            TelConfig telconfig = new TelConfig();
-            telconfig = myc.GetTelConfig();
+            TelConfig telconfig = myc.GetTelConfig();
             if (telconfig.NFCouQR == "N")
             {
                 Navigation.PushModalAsync(new FormNFC("F"));

@@ -382,8 +382,7 @@ namespace DorneVel
        private void BTN_Realisation_Click(object sender, EventArgs e)
         {
             ClassDataBD cd = new ClassDataBD();
-            TelConfig tel = new TelConfig();
-            tel = cd.GetTelConfig();
+            TelConfig tel = cd.GetTelConfig();
             // When only the end of a visit is recorded, the start/end screen is skipped and, with
             // the "N" setting, the NFC screen opens in "F" mode; other settings open nothing.
             if (tel.FinUniquement == false)

@@ -85,8 +85,7 @@ namespace DorneVel
 
 
 
-                                TelConfig tel = new TelConfig();
-                                tel = cd.GetTelConfig();
+                                TelConfig tel = cd.GetTelConfig();
                                 // Configuration is rewritten by delete then insert, copying every
                                 // existing field and changing only the worker code (cer).
                                 cd.delTelConf();
@@ -168,8 +167,7 @@ namespace DorneVel
                     try
                     {
 
-                        TelConfig tel = new TelConfig();
-                        tel = cd.GetTelConfig();
+                        TelConfig tel = cd.GetTelConfig();
                         cd.delTelConf();
                         // The worker code is the part of the picker text before the first '-',
                         // trimmed; e.g. "123 - NAME" gives "123".

@@ -26,7 +26,6 @@ namespace DorneVel
             string MyPlanCode = monbd1.GetTelConfig().TempCodeAidant;
             _viewmodel.RempliIDPlan(MyPlanCode, _viewmodel.IdAide, dated); //on recup le Id du planning
             _viewmodel.RempliActes(); //on recup les actes du planning
-            Class1Myservice myservice = new Class1Myservice();
             BindingContext = _viewmodel;
         }
 

@@ -22,14 +22,13 @@ namespace DorneVel
                 Title = "Messagerie";
                 _viewModel = vm;
                 BindingContext = _viewModel;
-                ListView lsview1 = new ListView();
-                lsview1 = MessagesListView;
+                ListView lsview1 = MessagesListView;
                 var mondb111 = new ClassDataBD();
                 mondb111.updatemessagetousalu("");
 
                 try
                 {
-                    object lastItem = ((System.Collections.IEnumerable)lsview1.ItemsSource).Cast<object>().LastOrDefault();
+                    object lastItem = lsview1.ItemsSource.Cast<object>().LastOrDefault();
                     lsview1.ScrollTo(lastItem, ScrollToPosition.End, false);
                 }
                 catch (Exception ex)
@@ -45,7 +44,7 @@ namespace DorneVel
         {
             try
             {
-                object lastItem = ((System.Collections.IEnumerable)MessagesListView.ItemsSource).Cast<object>().LastOrDefault();
+                object lastItem = MessagesListView.ItemsSource.Cast<object>().LastOrDefault();
                 MessagesListView.ScrollTo(lastItem, ScrollToPosition.End, false);
             }
             catch (Exception ex)
@@ -57,7 +56,7 @@ namespace DorneVel
         {
             try
             {
-                object lastItem = ((System.Collections.IEnumerable)((ListView)sender).ItemsSource).Cast<object>().LastOrDefault();
+                object lastItem = ((ListView)sender).ItemsSource.Cast<object>().LastOrDefault();
                 ((ListView)sender).ScrollTo(lastItem, ScrollToPosition.End, false);
             }
             catch (Exception ex)
@@ -95,9 +94,8 @@ namespace DorneVel
                 vm.Lu = false;
                 _viewModel.Vmm.Add(vm);//on l'ajoute a la liste en view model -> en même temps a la liste en mémoire
                 _viewModel.EnvoieMessage = "";
-                ListView lsview1 = new ListView();
-                lsview1 = MessagesListView;
-                object lastItem = ((System.Collections.IEnumerable)lsview1.ItemsSource).Cast<object>().LastOrDefault();
+                ListView lsview1 = MessagesListView;
+                object lastItem = lsview1.ItemsSource.Cast<object>().LastOrDefault();
                 lsview1.ScrollTo(lastItem, ScrollToPosition.End, false);
                 try
                 {

@@ -59,8 +59,7 @@ namespace DorneVel
                 TextColor = Color.FromHex("#FE6F01");
             }
             lab.Text = DebFin;
-            IDevice mydevice = XLabs.Platform.Device.AndroidDevice.CurrentDevice;
-            _device = mydevice;
+            _device = XLabs.Platform.Device.AndroidDevice.CurrentDevice;
 
 
             // The page subscribes to tag events for as long as it is shown. Each exit path must
@@ -174,12 +173,11 @@ namespace DorneVel
 
                     ClassDataBD bd = new ClassDataBD();
                     TelConfig tc = bd.GetTelConfig();
-                    TELPointage lastpoint = new TELPointage();
                     // The previous record for the current worker decides the flow. Null means no
                     // earlier record. "D" on a start scan means two starts in a row, and "F" on an
                     // end scan means the start was never recorded. Any other type on a start scan
                     // falls through without recording anything.
-                    lastpoint = bd.recupLastPtg(tc.TempCodeAidant);
+                    TELPointage lastpoint = bd.recupLastPtg(tc.TempCodeAidant);
 
                     if (DebFin == "Début")
                     {
@@ -210,7 +208,7 @@ namespace DorneVel
                                         Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                                         {
 
-                                            TELPLAIDE taidant = new TELPLAIDE();
+                                            TELPLAIDE taidant;
                                             string aide = "";
                                             // If the client lookup fails, the alert shows the raw
                                             // client code instead of a name.
@@ -391,7 +389,7 @@ namespace DorneVel
                                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                                     {
 
-                                        TELPLAIDE taidant = new TELPLAIDE();
+                                        TELPLAIDE taidant;
                                         string aide = "";
                                         try { taidant = bd.cherchePlaide(editedText.Trim()); aide = taidant.PLENomPrenom; } catch { aide = editedText.Trim(); }
                                         this.DisplayAlert("Enregistrement", "Début de prestation enregistrée à " + DateHeurePtg.ToShortTimeString() + " pour " + aidant + " chez " + aide, "OK");
@@ -520,7 +518,7 @@ namespace DorneVel
                                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                                 {
 
-                                    TELPLAIDE taidant = new TELPLAIDE();
+                                    TELPLAIDE taidant;
                                     string aide = "";
                                     try { taidant = bd.cherchePlaide(editedText.Trim()); aide = taidant.PLENomPrenom; } catch { aide = editedText.Trim(); }
                                     this.DisplayAlert("Enregistrement", "Début de prestation enregistrée à " + DateHeurePtg.ToShortTimeString() + " pour " + aidant + " chez " + aide, "OK");
@@ -654,12 +652,12 @@ namespace DorneVel
                     {
                         try
                         {
-                            TELPLAIDANT taida = new TELPLAIDANT();
+                            TELPLAIDANT taida;
                             string aidant = "";
                             // The worker and client names are only used in the alert text. If a
                             // lookup fails, the alert falls back to the raw codes.
                             try { taida = bd.getAidantByPlacode(tc.TempCodeAidant); aidant = taida.PLANomPrenom; } catch { aidant = tc.TempCodeAidant; }
-                            TELPLAIDE taid = new TELPLAIDE();
+                            TELPLAIDE taid;
                             string aide = "";
                             try { taid = bd.cherchePlaide(editedText.Trim()); aide = taid.PLENomPrenom; } catch { aide = editedText.Trim(); }
 

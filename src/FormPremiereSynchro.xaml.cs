@@ -45,8 +45,7 @@ namespace DorneVel
         public FormPremiereSynchro(ViewModelProgressBar vm)
         {
             InitializeComponent();
-            IDevice currentDevice = AndroidDevice.CurrentDevice;
-            _device = currentDevice;
+            _device = AndroidDevice.CurrentDevice;
             _viewmodel = vm;
             _viewmodel.initAI();
             _viewmodel.Text = "Veuillez scanner la puce NFC pour paramétrer le mobile";
@@ -183,8 +182,7 @@ namespace DorneVel
                         // still reads TelConfig.
                         await DisplayAlert("Erreur", "Erreur lors de la première configuration (Peut être due à une erreur d'encodage de la puce)", "OK");
                     }
-                    TelConfig config = new TelConfig();
-                    config = bd.GetTelConfig();
+                    TelConfig config = bd.GetTelConfig();
                     try
                     {
                         // An empty aide code means the phone is set up without an aide. Only
@@ -269,7 +267,6 @@ namespace DorneVel
                             }
 
                             );
-                            ViewModelHome vmhome = new ViewModelHome();
                             device.NewTag -= new EventHandler<NfcFormsTag>(HandleNewTag);
                             device.TagConnected -= device_TagConnected;
                             device.TagDisconnected -= device_TagDisconnected;

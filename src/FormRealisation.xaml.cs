@@ -144,8 +144,7 @@ namespace DorneVel
 
 
                 ClassDataBD bd = new ClassDataBD();
-                TelConfig tc = new TelConfig();
-                tc = bd.GetTelConfig();
+                TelConfig tc = bd.GetTelConfig();
                 TELPLAIDANT aidant = bd.getAidantByPlacode(tc.TempCodeAidant);
                 TELPLAIDE client = bd.cherchePlaide(_plecode);
                 string nomaide = "";
@@ -166,8 +165,7 @@ namespace DorneVel
             await Task.Run(async () =>
             {
                 ClassDataBD bd = new ClassDataBD();
-                TelConfig tc = new TelConfig();
-                tc = bd.GetTelConfig();
+                TelConfig tc = bd.GetTelConfig();
 
 
 

@@ -64,8 +64,7 @@ namespace DorneVel
             // record the end twice.
             _viewModel.desactiveBTNs();
             ClassDataBD bd = new ClassDataBD();
-            TelConfig tc = new TelConfig();
-            tc = bd.GetTelConfig();
+            TelConfig tc = bd.GetTelConfig();
             // The aide and client are read before this page is replaced by the home page.
             TELPLAIDANT aidant = bd.getAidantByPlacode(tc.TempCodeAidant);
             TELPLAIDE client = bd.cherchePlaide(_plecode);

@@ -89,10 +89,9 @@ namespace DorneVel
         /// ViewModelActes does not override Equals, so Remove matches by reference. The argument
         /// must be the very instance held in ViewActe; a look-alike copy is not removed.
         /// </summary>
-        internal void SelectItemdel(ViewModelActes tELACTE)
+        internal void SelectItemdel(ViewModelActes acte)
         {
-            ViewModelActes deljour = tELACTE;
-            this.ViewActe.Remove(deljour);
+            this.ViewActe.Remove(acte);
         }
 
         public ObservableCollection<ViewModelActes> Actes
@@ -184,8 +183,7 @@ namespace DorneVel
         public void RempliIDPlan(string placode, string plecode, DateTime dated)
         {
             ClassDataBD data = new ClassDataBD();
-            var unplan = data.GetPlanPourInterClient(placode, plecode, dated, "F");
-            Plan = unplan;
+            Plan = data.GetPlanPourInterClient(placode, plecode, dated, "F");
         }
 
 
@@ -246,17 +244,13 @@ namespace DorneVel
         /// </summary>
         public void SelectItem(ViewModelActes Acte)
             {
-            ViewModelActes MaFiche = new ViewModelActes();
-
-            MaFiche=Acte;
-
             // ViewActe is created on first use, so it can be called before rempliChoixActe.
             if (this.ViewActe == null)
             {
                 this.ViewActe = new ObservableCollection<ViewModelActes>();
             }
-            MaFiche.TextColor = Color.Yellow;
-            this.ViewActe.Add(MaFiche);
+            Acte.TextColor = Color.Yellow;
+            this.ViewActe.Add(Acte);
         }
 
     }

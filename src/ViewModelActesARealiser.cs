@@ -65,8 +65,7 @@ namespace DorneVel
         public void RempliIDPlan(string placode, string plecode, DateTime dated)
         {
             ClassDataBD data = new ClassDataBD();
-            var unplan = data.GetPlanPourInterClient(placode, plecode, dated, "D");
-            Plan = unplan;
+            Plan = data.GetPlanPourInterClient(placode, plecode, dated, "D");
         }
 
         /// <summary>

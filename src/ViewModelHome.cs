@@ -182,8 +182,7 @@ namespace DorneVel
             try
             {
                 ClassDataBD data = new ClassDataBD();
-                SaveNotifications saveAPrenevoyer = new SaveNotifications();
-                saveAPrenevoyer = data.GetSaveNotification("planning");
+                SaveNotifications saveAPrenevoyer = data.GetSaveNotification("planning");
                 if (saveAPrenevoyer == null)
                 {
                     NbPlan = "Planning";

@@ -122,8 +122,7 @@ namespace DorneVel
         {
             ClassDataBD bd = new ClassDataBD();
 
-            TELPLANNING plan = bd.GetPlanPourInterClientunique(placode, plecode, dated);
-            Plan = plan;
+            Plan = bd.GetPlanPourInterClientunique(placode, plecode, dated);
         }
 
         public void RempliActes()

@@ -300,7 +300,6 @@ namespace DorneVel
                     try
                     {
                         TELPLAIDE teble = bd.chercheContact(_vmp.Plecode);
-                        String lePrenom = teble.PLENomPrenom;
                         _vmp.NomPrenomAide = teble.PLECode + " - " + teble.PLENomPrenom;
                         _vmp.PleAd = teble.PleAd1 + " " + teble.PleAd2 + " " + teble.PleAd3;
                         _vmp.PleCPVille = teble.PleCP + " " + teble.PleVill;

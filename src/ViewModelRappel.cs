@@ -26,9 +26,9 @@ namespace DorneVel
         {
             ClassDataBD bd = new ClassDataBD();
 
-            IEnumerable<TELMotifRappel> plgr = bd.getTypeRappel();
+            IEnumerable<TELMotifRappel> motifs = bd.getTypeRappel();
             
-                ListeSujet = new ObservableCollection<TELMotifRappel>(plgr);
+                ListeSujet = new ObservableCollection<TELMotifRappel>(motifs);
         }
 
         /// <summary>
@@ -39,9 +39,9 @@ namespace DorneVel
         {
             ClassDataBD bd = new ClassDataBD();
 
-            IEnumerable<TELMotifRappel> plgr = bd.getMotifMsg();
+            IEnumerable<TELMotifRappel> motifs = bd.getMotifMsg();
 
-            ListeSujet = new ObservableCollection<TELMotifRappel>(plgr);
+            ListeSujet = new ObservableCollection<TELMotifRappel>(motifs);
         }
     }
 }

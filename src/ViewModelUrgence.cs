@@ -99,9 +99,9 @@ namespace DorneVel
         {
             ClassDataBD bd = new ClassDataBD();
 
-            IEnumerable<TELCONTACT> plgr = bd.chercheContactParNom(recherche);
+            IEnumerable<TELCONTACT> contacts = bd.chercheContactParNom(recherche);
 
-            this.Contacts = new ObservableCollection<TELCONTACT>(plgr);
+            this.Contacts = new ObservableCollection<TELCONTACT>(contacts);
         }
 
 

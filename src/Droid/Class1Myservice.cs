@@ -612,7 +612,6 @@ namespace DorneVel.Droid
                 // deletions.
                 if (cptsuppr != 0)
                 {
-                    SaveNotifications lemonnotif = new SaveNotifications();
                     if (bd.GetSaveNotification("planning") == null)
                     {
                         SaveNotifications eclaireur = new SaveNotifications();
@@ -782,7 +781,6 @@ namespace DorneVel.Droid
         }
         public void savenotifmessage(ClassDataBD bd, int nbmess)
         {
-            SaveNotifications lemonnotif = new SaveNotifications();
             if (bd.GetSaveNotification("message") == null)
             {
                 SaveNotifications eclaireur = new SaveNotifications();
@@ -1016,8 +1014,7 @@ namespace DorneVel.Droid
                             var CrossGeolocator_ = CrossGeolocator.Current;
                             CrossGeolocator_.DesiredAccuracy = 50;
                             var position = await CrossGeolocator_.GetPositionAsync(timeoutMilliseconds: 7000);
-                            var position2 = position;
-                            servi.infotel(mastruct, idphone, codeaidantencours, DateTime.Now.ToString(), position2.Latitude, position2.Longitude);
+                            servi.infotel(mastruct, idphone, codeaidantencours, DateTime.Now.ToString(), position.Latitude, position.Longitude);
 
                         }
                         catch
