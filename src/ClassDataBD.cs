@@ -623,7 +623,7 @@ namespace DorneVel
 			this.database.Insert (Ptg);
 		}
 
-		public int inserttelacte (string nomprenom, string tel1, string tel2, string typecontact, string plecode)
+		public int inserttelcontact (string nomprenom, string tel1, string tel2, string typecontact, string plecode)
 		{
 			TELCONTACT contact = new TELCONTACT ();
 			contact.NomPrenomContact = nomprenom;
@@ -929,27 +929,27 @@ namespace DorneVel
 
 			var productQuery = "select * from TELPLANNING where placode = ? and plecode = ? and tickdatedeb >= ? and tickdatedeb < ? order by tickdatedeb desc";
 
-			var rand = database.Query<TELPLANNING> (productQuery, placode, plecode, tickdeb, tickfin);
+			var plannings = database.Query<TELPLANNING> (productQuery, placode, plecode, tickdeb, tickfin);
 
 			// A single plan for this worker and client on that day is returned directly, whatever
 			// the clock-in time.
-			if (rand.Count () == 1) {
-				return rand.First ();
+			if (plannings.Count () == 1) {
+				return plannings.First ();
 			} else {
 				if (debfin == "D") // si on cherche à l'arrivée
 				{
 					// On arrival ("D"), this takes the latest plan starting before clock-in plus
 					// one hour. First throws if none qualifies.
 					productQuery = "select * from TELPLANNING where (placode = ? and plecode = ? and tickdatedeb >= ? and tickdatedeb < ?) and tickdatedeb < ? order by tickdatedeb desc";
-					rand = database.Query<TELPLANNING> (productQuery, placode, plecode, tickdeb, tickfin,tickdebfindeplaj);
-					return rand.First ();
+					plannings = database.Query<TELPLANNING> (productQuery, placode, plecode, tickdeb, tickfin,tickdebfindeplaj);
+					return plannings.First ();
 				} else // sinon au départ
 				{
 					// Otherwise (departure), this takes the latest plan ending before clock-in
 					// plus one hour.
 					productQuery = "select * from TELPLANNING where (placode = ? and plecode = ? and tickdatedeb >= ? and tickdatedeb < ?) and tickdatefin < ? order by tickdatedeb desc";
-					rand = database.Query<TELPLANNING> (productQuery, placode, plecode, tickdeb, tickfin,tickdebfindeplaj);
-					return rand.First ();
+					plannings = database.Query<TELPLANNING> (productQuery, placode, plecode, tickdeb, tickfin,tickdebfindeplaj);
+					return plannings.First ();
 				}
 			}
 		}
@@ -1099,7 +1099,7 @@ namespace DorneVel
 			return database.Query<TELMsg> (productQuery);
 		}
 
-		public TELPLAIDE chercheContact (String plecode)
+		public TELPLAIDE chercheClient (String plecode)
 		{
 			var productQuery = "select * from TELPLAIDE where PLECode=?";
 			// First throws when the client code is unknown. cherchePlaide returns null instead.

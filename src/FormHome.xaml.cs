@@ -123,16 +123,16 @@ namespace DorneVel
                     // The alert is stored locally as an outgoing "E" message first, so it stays in
                     // the queue even if the send below fails.
                     cd.insertmessage(dh, "E", "Au secours ! Message de detresse envoyé par " + nomaid + ", code aidant: " + numplac + ". Position GPS(latitude-longitude): " + lati.ToString() + "-" + longi.ToString(), false, 0, false, "", false, numplac);
-                    Class1Myservice mingod = new Class1Myservice();
+                    Class1Myservice myservice = new Class1Myservice();
                     // Pushes queued messages right away instead of waiting for the next full sync.
-                    mingod.doselectrefresh("SENDMESS");
+                    myservice.doselectrefresh("SENDMESS");
 
-                    TELCONTACT monzotama = cd.getDetresse();
+                    TELCONTACT detresse = cd.getDetresse();
                     try
                     {
                         // The call is attempted after the message is queued; a missing contact or
                         // dialer failure does not undo the alert itself, and the worker is told.
-                        DependencyService.Get<IPhoneCall>().MakeQuickCall(monzotama.Telephone1);
+                        DependencyService.Get<IPhoneCall>().MakeQuickCall(detresse.Telephone1);
                     }
                     catch
                     {
@@ -186,8 +186,8 @@ namespace DorneVel
 
                 ((Button)sender).IsVisible = false;
                 ActivityIndicator AI = this.FindByName<ActivityIndicator>("AI");
-                ProgressBar progo = this.FindByName<ProgressBar>("progress");
-                progo.IsVisible = true;
+                ProgressBar progressBar = this.FindByName<ProgressBar>("progress");
+                progressBar.IsVisible = true;
                 AI.IsVisible = true;
                 AI.IsRunning = true;
                 BTN_AppelRepertoire.IsEnabled = false;
@@ -205,38 +205,38 @@ namespace DorneVel
             {
                 try
                 {
-                    Class1Myservice Mingod = new Class1Myservice();
-                    Mingod.doselectrefresh("FRESH");
+                    Class1Myservice myservice = new Class1Myservice();
+                    myservice.doselectrefresh("FRESH");
                     // When the server asks for a reset, the full first configuration is rerun
                     // before the regular steps.
-                    if (Mingod.TestIf_RaZ() == 1)
+                    if (myservice.TestIf_RaZ() == 1)
                     {
-                        Mingod.dofirstconf();
+                        myservice.dofirstconf();
                     }
                     // Steps run in a fixed order: the schedule is cleared before anything is
                     // fetched, and outgoing messages and time records are sent before reference
                     // data is pulled.
-                    Mingod.doselectrefresh("CLEARPLAN");
+                    myservice.doselectrefresh("CLEARPLAN");
                     // Each step adds 0.1, and there are ten increments in total (one after each
                     // step), so the bar reaches 1.0 at the end.
                     increase();
-                    Mingod.doselectrefresh("SYNCSALARIE");
+                    myservice.doselectrefresh("SYNCSALARIE");
                     increase();
-                    Mingod.doselectrefresh("SENDMESS");
+                    myservice.doselectrefresh("SENDMESS");
                     increase();
-                    Mingod.doselectrefresh("SENPOINTAGE");
+                    myservice.doselectrefresh("SENPOINTAGE");
                     increase();
-                    Mingod.doselectrefresh("SYNCACTES");
+                    myservice.doselectrefresh("SYNCACTES");
                     increase();
-                    Mingod.doselectrefresh("SYNCLIENT");
+                    myservice.doselectrefresh("SYNCLIENT");
                     increase();
-                    Mingod.doselectrefresh("SYNCMOTIFS");
+                    myservice.doselectrefresh("SYNCMOTIFS");
                     increase();
-                    Mingod.doselectrefresh("SYNCONTACT");
+                    myservice.doselectrefresh("SYNCONTACT");
                     increase();
-                    Mingod.doselectrefresh("SYNCPLAN");
+                    myservice.doselectrefresh("SYNCPLAN");
                     increase();
-                    Mingod.doselectrefresh("GETMESS");
+                    myservice.doselectrefresh("GETMESS");
                     increase();
                 }
                 catch (Exception)
@@ -328,8 +328,8 @@ namespace DorneVel
                     // and reloading the list into the same view model.
                     System.Threading.Thread.Sleep(1000);
 
-                    Class1Myservice Mingod = new Class1Myservice();
-                    Mingod.doselectrefresh("GETMESS");
+                    Class1Myservice myservice = new Class1Myservice();
+                    myservice.doselectrefresh("GETMESS");
                     vmMessagerie.RempliMessages();
 
                 });

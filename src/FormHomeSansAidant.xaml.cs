@@ -94,10 +94,10 @@ namespace DorneVel
 
 
 
-                                Class1Myservice Mingod = new Class1Myservice();
+                                Class1Myservice myservice = new Class1Myservice();
                                 // Refreshes data for the newly chosen worker before FormHome reads
                                 // its name and counters.
-                                Mingod.dorefresh();
+                                myservice.dorefresh();
 
                             }
 
@@ -176,8 +176,8 @@ namespace DorneVel
                         // the worker code.
                         cd.insertTelConfig("", tel.FinUniquement, tel.NFCouQR, tel.AffacteDebut, tel.AffacteFin, tel.PlNbAvant, tel.TelTout, tel.DureeTel, tel.SMS, tel.DelaiSynchro, tel.MessHisto, tel.RaZaFaire, tel.StopTel, tel.Partiel, cer, tel.LocalisationGPS,tel.DetailClient,tel.MotifMsg, tel.DelaiFinInter,tel.MesureActe,tel.PlanningBenef);
 
-                        Class1Myservice Mingod = new Class1Myservice();
-                        Mingod.dorefresh();
+                        Class1Myservice myservice = new Class1Myservice();
+                        myservice.dorefresh();
 
                     }
                     catch (Exception)

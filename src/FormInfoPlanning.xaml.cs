@@ -17,8 +17,8 @@ namespace DorneVel
             _viewmodel = vm;
             vm.GIvisible = true;
             _viewmodel.Horaires = HDeb;
-            string[] test1 = nompreAide.Split(' ');
-            _viewmodel.IdAide = test1[0];
+            string[] mots = nompreAide.Split(' ');
+            _viewmodel.IdAide = mots[0];
             _viewmodel.IdNomPreAide = nompreAide;
             ClassDataBD monbd1 = new ClassDataBD();
             TELPLAIDE leplaide = monbd1.cherchePlaide(_viewmodel.IdAide); //on recup l'aide
@@ -39,10 +39,10 @@ namespace DorneVel
             {
                 TELPLAIDE leplaide = monbd1.cherchePlaide(_viewmodel.IdAide); //on recup l'aide
                 _viewmodel.Adresse = leplaide.PleAd1 + " " + leplaide.PleCP + " " + leplaide.PleVill;
-                string test =  leplaide.PLENomPrenom;
-                string[] test1 = test.Split(' ');
-                _viewmodel.IdAide        = test1[0];
-                _viewmodel.IdNomPreAide = test;
+                string nomprenom =  leplaide.PLENomPrenom;
+                string[] mots = nomprenom.Split(' ');
+                _viewmodel.IdAide        = mots[0];
+                _viewmodel.IdNomPreAide = nomprenom;
                 string MyPlanCode = monbd1.GetTelConfig().TempCodeAidant;
             }catch (Exception ex) {
                 OnBackButtonPressed();

@@ -23,8 +23,8 @@ namespace DorneVel
                 _viewModel = vm;
                 BindingContext = _viewModel;
                 ListView lsview1 = MessagesListView;
-                var mondb111 = new ClassDataBD();
-                mondb111.updatemessagetousalu("");
+                var mondb = new ClassDataBD();
+                mondb.updatemessagetousalu("");
 
                 try
                 {
@@ -75,14 +75,14 @@ namespace DorneVel
         void BTN_Envoyer_Click(object sender, EventArgs e)
         {
             var mondb = new ClassDataBD();
-            TelConfig rang = mondb.GetTelConfig();
+            TelConfig config = mondb.GetTelConfig();
 
-            if (!string.IsNullOrWhiteSpace(_viewModel.EnvoieMessage) && !rang.MotifMsg)
+            if (!string.IsNullOrWhiteSpace(_viewModel.EnvoieMessage) && !config.MotifMsg)
             {
-                mondb.insertmessage(DateTime.Now, "E", _viewModel.EnvoieMessage, false, 0, false, null, false, rang.TempCodeAidant);//on le met en base
+                mondb.insertmessage(DateTime.Now, "E", _viewModel.EnvoieMessage, false, 0, false, null, false, config.TempCodeAidant);//on le met en base
 
                 ViewModelMessagerie vm = new ViewModelMessagerie();
-                vm.Placode = rang.TempCodeAidant;
+                vm.Placode = config.TempCodeAidant;
                 vm.DateMSG = DateTime.Now;
                 vm.Sens = "E";
                 vm.TXTMsg = _viewModel.EnvoieMessage;
@@ -99,15 +99,15 @@ namespace DorneVel
                 lsview1.ScrollTo(lastItem, ScrollToPosition.End, false);
                 try
                 {
-                    var jj = new Class1Myservice();
-                    jj.doselectrefresh("SENDMESS");
-                    jj.doselectrefresh("GETMESS");
+                    var myservice = new Class1Myservice();
+                    myservice.doselectrefresh("SENDMESS");
+                    myservice.doselectrefresh("GETMESS");
                 }
                 catch (Exception ex)
                 {
                 }
             }
-            else if (!string.IsNullOrWhiteSpace(_viewModel.EnvoieMessage) && rang.MotifMsg)
+            else if (!string.IsNullOrWhiteSpace(_viewModel.EnvoieMessage) && config.MotifMsg)
             {
                 ViewModelRappel vm = new ViewModelRappel();
                 Navigation.PushModalAsync(new FormMotifMessage(vm, _viewModel.EnvoieMessage));

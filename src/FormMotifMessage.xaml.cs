@@ -23,13 +23,13 @@ namespace DorneVel
             if (isReply)
             {
                 var mondb = new ClassDataBD();
-                TelConfig rang = mondb.GetTelConfig();
-                mondb.insertmessage(DateTime.Now, "E","Motif : "+((TELMotifRappel)e.Item).SujetDesc+Environment.NewLine+ _txtmsg, false, ((TELMotifRappel)e.Item).ID, false, null, true, rang.TempCodeAidant);
+                TelConfig config = mondb.GetTelConfig();
+                mondb.insertmessage(DateTime.Now, "E","Motif : "+((TELMotifRappel)e.Item).SujetDesc+Environment.NewLine+ _txtmsg, false, ((TELMotifRappel)e.Item).ID, false, null, true, config.TempCodeAidant);
                 await DisplayAlert("Information", "Message envoyé !", "OK");
                 try
                 {
-                   var jj = new Class1Myservice();
-                   jj.doselectrefresh("SENDMESS");
+                   var myservice = new Class1Myservice();
+                   myservice.doselectrefresh("SENDMESS");
                 }
                 catch (Exception ex)
                 {

@@ -208,11 +208,11 @@ namespace DorneVel
                                         Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                                         {
 
-                                            TELPLAIDE taidant;
+                                            TELPLAIDE client;
                                             string aide = "";
                                             // If the client lookup fails, the alert shows the raw
                                             // client code instead of a name.
-                                            try { taidant = bd.cherchePlaide(editedText.Trim()); aide = taidant.PLENomPrenom; } catch { aide = editedText.Trim(); }
+                                            try { client = bd.cherchePlaide(editedText.Trim()); aide = client.PLENomPrenom; } catch { aide = editedText.Trim(); }
                                             this.DisplayAlert("Enregistrement", "Début de prestation enregistrée à " + DateHeurePtg.ToShortTimeString() + " pour " + aidant + " chez " + aide, "OK");
                                             if (tc.AffacteDebut == true)
                                             {
@@ -389,9 +389,9 @@ namespace DorneVel
                                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                                     {
 
-                                        TELPLAIDE taidant;
+                                        TELPLAIDE client;
                                         string aide = "";
-                                        try { taidant = bd.cherchePlaide(editedText.Trim()); aide = taidant.PLENomPrenom; } catch { aide = editedText.Trim(); }
+                                        try { client = bd.cherchePlaide(editedText.Trim()); aide = client.PLENomPrenom; } catch { aide = editedText.Trim(); }
                                         this.DisplayAlert("Enregistrement", "Début de prestation enregistrée à " + DateHeurePtg.ToShortTimeString() + " pour " + aidant + " chez " + aide, "OK");
                                         if (tc.AffacteDebut == true)
                                         {
@@ -518,9 +518,9 @@ namespace DorneVel
                                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                                 {
 
-                                    TELPLAIDE taidant;
+                                    TELPLAIDE client;
                                     string aide = "";
-                                    try { taidant = bd.cherchePlaide(editedText.Trim()); aide = taidant.PLENomPrenom; } catch { aide = editedText.Trim(); }
+                                    try { client = bd.cherchePlaide(editedText.Trim()); aide = client.PLENomPrenom; } catch { aide = editedText.Trim(); }
                                     this.DisplayAlert("Enregistrement", "Début de prestation enregistrée à " + DateHeurePtg.ToShortTimeString() + " pour " + aidant + " chez " + aide, "OK");
                                     if (tc.AffacteDebut == true)
                                     {
@@ -652,14 +652,14 @@ namespace DorneVel
                     {
                         try
                         {
-                            TELPLAIDANT taida;
+                            TELPLAIDANT salarie;
                             string aidant = "";
                             // The worker and client names are only used in the alert text. If a
                             // lookup fails, the alert falls back to the raw codes.
-                            try { taida = bd.getAidantByPlacode(tc.TempCodeAidant); aidant = taida.PLANomPrenom; } catch { aidant = tc.TempCodeAidant; }
-                            TELPLAIDE taid;
+                            try { salarie = bd.getAidantByPlacode(tc.TempCodeAidant); aidant = salarie.PLANomPrenom; } catch { aidant = tc.TempCodeAidant; }
+                            TELPLAIDE client;
                             string aide = "";
-                            try { taid = bd.cherchePlaide(editedText.Trim()); aide = taid.PLENomPrenom; } catch { aide = editedText.Trim(); }
+                            try { client = bd.cherchePlaide(editedText.Trim()); aide = client.PLENomPrenom; } catch { aide = editedText.Trim(); }
 
 
                             if (lastpoint != null)
@@ -707,8 +707,8 @@ namespace DorneVel
                                                 device.TagConnected -= device_TagConnected;
                                                 device.TagDisconnected -= device_TagDisconnected;
                                                 this.DisplayAlert("Information", "Fin de prestation enregistrée pour " + aidant + " chez " + aide, "OK");
-                                                ViewModelHome XXX = new ViewModelHome();
-                                                Application.Current.MainPage = new FormHome(XXX);
+                                                ViewModelHome vmhome = new ViewModelHome();
+                                                Application.Current.MainPage = new FormHome(vmhome);
 
                                             });
 
@@ -789,8 +789,8 @@ namespace DorneVel
                                             device.NewTag -= HandleNewTag;
                                             device.TagConnected -= device_TagConnected;
                                             device.TagDisconnected -= device_TagDisconnected;
-                                            ViewModelHome XXX = new ViewModelHome();
-                                            Application.Current.MainPage = new FormHome(XXX);
+                                            ViewModelHome vmhome = new ViewModelHome();
+                                            Application.Current.MainPage = new FormHome(vmhome);
 
                                         });
                                         await Task.Run(() =>
@@ -843,8 +843,8 @@ namespace DorneVel
                                     device.TagConnected -= device_TagConnected;
                                     device.TagDisconnected -= device_TagDisconnected;
                                     this.DisplayAlert("Information", "Fin de prestation enregistrée pour " + aidant + " chez " + aide, "OK");
-                                    ViewModelHome XXX = new ViewModelHome();
-                                    Application.Current.MainPage = new FormHome(XXX);
+                                    ViewModelHome vmhome = new ViewModelHome();
+                                    Application.Current.MainPage = new FormHome(vmhome);
 
                                 });
 
@@ -941,8 +941,8 @@ namespace DorneVel
                                     device.TagConnected -= device_TagConnected;
                                     device.TagDisconnected -= device_TagDisconnected;
                                     this.DisplayAlert("Information", "Fin de prestation enregistrée pour " + aidant + " chez " + aide, "OK");
-                                    ViewModelHome XXX = new ViewModelHome();
-                                    Application.Current.MainPage = new FormHome(XXX);
+                                    ViewModelHome vmhome = new ViewModelHome();
+                                    Application.Current.MainPage = new FormHome(vmhome);
 
                                 });
 

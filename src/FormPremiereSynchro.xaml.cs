@@ -146,23 +146,23 @@ namespace DorneVel
                 // throws before anything is stored.
                 if (macollection.Count != 0)
                 {
-                    string[] test = macollection[0].Split('#');
+                    string[] champs = macollection[0].Split('#');
                     string codestruc = "";
                     string webservice = "";
                     // A leading "$$$" marks an encrypted text, and both values then go through
                     // cryptage.decrypte.
                     if (macollection[0].Replace("Text: ", "").StartsWith("$$$"))
                     {
-                        test = macollection[0].Split('8');
+                        champs = macollection[0].Split('8');
                         cryptage crypte = new cryptage();
-                        codestruc = crypte.decrypte(test[0].Replace("Text: ", "").Replace("$$$", ""));
-                        webservice = crypte.decrypte(test[4]);
+                        codestruc = crypte.decrypte(champs[0].Replace("Text: ", "").Replace("$$$", ""));
+                        webservice = crypte.decrypte(champs[4]);
                     }
                     else
                     {
-                        codestruc = test[0].Replace("Text: ", "");
+                        codestruc = champs[0].Replace("Text: ", "");
                       
-                        webservice = test[4];
+                        webservice = champs[4];
                     }
                     ClassDataBD bd = new ClassDataBD();
                     Telws tel = new Telws();

@@ -206,15 +206,15 @@ namespace DorneVel
                     // gets the quantity appended right after its code. For example, "AB " and "CD"
                     // with quantity "2" give "AB#CD2#". An act whose quantity was left empty goes
                     // out as its code alone.
-                    foreach (ViewModelActes toto in _viewModel.ViewActe)
+                    foreach (ViewModelActes acte in _viewModel.ViewActe)
                     {
-                        if (toto.ActSaiQte == false)
+                        if (acte.ActSaiQte == false)
                         {
-                            listedesactes = listedesactes + toto.ActeCode.TrimEnd() + "#";
+                            listedesactes = listedesactes + acte.ActeCode.TrimEnd() + "#";
                         }
                         else
                         {
-                            listedesactes = listedesactes + toto.ActeCode.TrimEnd() + toto.NbSaiQte?.TrimEnd() + "#";
+                            listedesactes = listedesactes + acte.ActeCode.TrimEnd() + acte.NbSaiQte?.TrimEnd() + "#";
                         }
                     }
 

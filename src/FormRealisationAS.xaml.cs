@@ -91,11 +91,11 @@ namespace DorneVel
                 string listedesactes = "";
                 try
                 {
-                    foreach (ViewModelActes toto in _viewModel.ViewActe)
+                    foreach (ViewModelActes acte in _viewModel.ViewActe)
                     {
                         // No quantities here, only codes. For example, "AB " and "CD" give
                         // "AB#CD#".
-                        listedesactes = listedesactes + toto.ActeCode.TrimEnd() + "#";
+                        listedesactes = listedesactes + acte.ActeCode.TrimEnd() + "#";
                     }
 
                 }

@@ -55,12 +55,12 @@ namespace DorneVel
             try
             {
                 ClassDataBD data = new ClassDataBD();
-                Telws met = data.gettelws();
+                Telws telws = data.gettelws();
                 // Without a Telws row mastruct keeps its previous value; it becomes empty only if
                 // the lookup throws.
-                if (met != null)
+                if (telws != null)
                 {
-                    this.mastruct = met.NomStruct;
+                    this.mastruct = telws.NomStruct;
                 }
             }
             catch (Exception ex)

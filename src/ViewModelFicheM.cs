@@ -90,14 +90,14 @@ namespace DorneVel
             try
             {
                 ClassDataBD data = new ClassDataBD();
-                Telws met = data.gettelws();
+                Telws telws = data.gettelws();
                 DorneVel.Droid.weblorralio.Service1 ws = new DorneVel.Droid.weblorralio.Service1();
-                ws.Url = met.WebService;
+                ws.Url = telws.WebService;
                 string numserieTel = ((Android.Telephony.TelephonyManager)Xamarin.Forms.Forms.Context.GetSystemService(Android.Content.Context.TelephonyService)).DeviceId.ToString();
-                if (met != null)
+                if (telws != null)
                 {
                     DorneVel.Droid.Class1Myservice myservice = new DorneVel.Droid.Class1Myservice();
-                    myservice.docgetfichetech(data, ws, met.codestruct.TrimEnd(), numserieTel, "", codeaide);
+                    myservice.docgetfichetech(data, ws, telws.codestruct.TrimEnd(), numserieTel, "", codeaide);
                 }
             }
             catch

@@ -111,15 +111,15 @@ namespace DorneVel
             try
             {
                 ClassDataBD data = new ClassDataBD();
-                var SaveAPrenevoyer = data.GetSaveNotification("message");
-                if (SaveAPrenevoyer == null)
+                var notif = data.GetSaveNotification("message");
+                if (notif == null)
                 {
                     NbMsg = "Messagerie";
                 }
 
                 else
                 {
-                    if (SaveAPrenevoyer.nbNotif == 0)
+                    if (notif.nbNotif == 0)
                     {
                         NbMsg = "Messagerie";
 
@@ -129,9 +129,9 @@ namespace DorneVel
 
                         // The label changes only on a rise, so a drop to a smaller non-zero count
                         // keeps the older number on screen.
-                        if (PreviousNbMsg < SaveAPrenevoyer.nbNotif)
+                        if (PreviousNbMsg < notif.nbNotif)
                         {
-                            NbMsg = "Messagerie (" + SaveAPrenevoyer.nbNotif.ToString() + ")";
+                            NbMsg = "Messagerie (" + notif.nbNotif.ToString() + ")";
 
                             CrossVibrate.Current.Vibration(1000);
                             var _audioService = new AudioService();
@@ -143,7 +143,7 @@ namespace DorneVel
                 // With no saved row the count starts again from 0.
                 try
                 {
-                    PreviousNbMsg = SaveAPrenevoyer?.nbNotif ?? 0;
+                    PreviousNbMsg = notif?.nbNotif ?? 0;
                 }
                 catch { }
             }
@@ -182,21 +182,21 @@ namespace DorneVel
             try
             {
                 ClassDataBD data = new ClassDataBD();
-                SaveNotifications saveAPrenevoyer = data.GetSaveNotification("planning");
-                if (saveAPrenevoyer == null)
+                SaveNotifications notif = data.GetSaveNotification("planning");
+                if (notif == null)
                 {
                     NbPlan = "Planning";
                 }
                 else
                 {
-                    int nbnotif = saveAPrenevoyer.nbNotif;
+                    int nbnotif = notif.nbNotif;
                     if (nbnotif == 0)
                     {
                         NbPlan = "Planning";
                     }
                     else//on a des nouvelles notif
                     {
-                        if (PreviousPlan < saveAPrenevoyer.nbNotif)//si nb notif précédent est inférieur alors on a une nouvelle notif
+                        if (PreviousPlan < notif.nbNotif)//si nb notif précédent est inférieur alors on a une nouvelle notif
                         {
 
                             NbPlan = "Planning (" + nbnotif.ToString() + ")";
@@ -209,7 +209,7 @@ namespace DorneVel
                 // With no saved row the count starts again from 0.
                 try
                 {
-                    PreviousPlan = saveAPrenevoyer?.nbNotif ?? 0;
+                    PreviousPlan = notif?.nbNotif ?? 0;
                 }
                 catch { }
             }

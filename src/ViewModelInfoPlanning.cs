@@ -132,19 +132,19 @@ namespace DorneVel
             // rather than stale rows.
             Actes = new ObservableCollection<ViewModelInfoPlanning>();
 
-            IEnumerable<TELPLANACTE> pla = bd.GetActesPourInter(Plan.IDPLAN);
+            IEnumerable<TELPLANACTE> planactes = bd.GetActesPourInter(Plan.IDPLAN);
 
-            if ((pla != null) && (pla.Any()))
+            if ((planactes != null) && (planactes.Any()))
             {
-                foreach (TELPLANACTE plan in pla)
+                foreach (TELPLANACTE planacte in planactes)
                 {
                     ViewModelInfoPlanning vmp = new ViewModelInfoPlanning();
                     // GetActeByCodeActe is called once per task, so each task's code must exist in
                     // the task catalogue for the row to build.
-                    vmp.ActenumETnom = plan.Numacte + " - " + bd.GetActeByCodeActe(plan.Numacte).ActeDesc;
+                    vmp.ActenumETnom = planacte.Numacte + " - " + bd.GetActeByCodeActe(planacte.Numacte).ActeDesc;
                     // Duration is in minutes, e.g. DureeTache 30 gives "Durée : 30 min".
-                    vmp.Duree = "Durée : " + plan.DureeTache + " min";
-                    vmp.Observations = plan.Observations;
+                    vmp.Duree = "Durée : " + planacte.DureeTache + " min";
+                    vmp.Observations = planacte.Observations;
                     Actes.Add(vmp);
                 }
             }

@@ -204,26 +204,26 @@ namespace DorneVel
             {
                 TelConfig config = bd.GetTelConfig();
 
-                foreach (TELMsg msgID in bd.getMsgrecu(config.TempCodeAidant))
+                foreach (TELMsg lemsg in bd.getMsgrecu(config.TempCodeAidant))
                 {
                     // Matching is by ID only, so a message already shown is never refreshed
                     // even if its read flag or text changed.
-                    if (Vmm.Where(x => x.ID == msgID.ID).FirstOrDefault() == null)
+                    if (Vmm.Where(x => x.ID == lemsg.ID).FirstOrDefault() == null)
                     {
                         ViewModelMessagerie vmmessage = new ViewModelMessagerie();
 
-                        vmmessage.ID = msgID.ID;
-                        vmmessage.DateMSG = msgID.DateMSG;
+                        vmmessage.ID = lemsg.ID;
+                        vmmessage.DateMSG = lemsg.DateMSG;
                         // Ticks give a plain number to sort on; one tick is 100 ns, so a
                         // minute is 600,000,000 ticks.
-                        vmmessage.TickDateMsg = msgID.DateMSG.Ticks;
-                        vmmessage.Sens = msgID.Sens;
-                        vmmessage.TXTMsg = msgID.TXTMessage;
-                        vmmessage.Placode = msgID.placode;
-                        vmmessage.TypeRappel = msgID.TypeRappel;
-                        vmmessage.Emis = msgID.Emis;
-                        vmmessage.UserBO = "De: " + msgID.UserBO;
-                        vmmessage.Lu = msgID.Lu;
+                        vmmessage.TickDateMsg = lemsg.DateMSG.Ticks;
+                        vmmessage.Sens = lemsg.Sens;
+                        vmmessage.TXTMsg = lemsg.TXTMessage;
+                        vmmessage.Placode = lemsg.placode;
+                        vmmessage.TypeRappel = lemsg.TypeRappel;
+                        vmmessage.Emis = lemsg.Emis;
+                        vmmessage.UserBO = "De: " + lemsg.UserBO;
+                        vmmessage.Lu = lemsg.Lu;
                         // Reminders show white text on red; ordinary messages black text on
                         // light grey.
                         if (vmmessage.TypeRappel)

@@ -299,10 +299,10 @@ namespace DorneVel
                     // the client code as its name and no address.
                     try
                     {
-                        TELPLAIDE teble = bd.chercheContact(_vmp.Plecode);
-                        _vmp.NomPrenomAide = teble.PLECode + " - " + teble.PLENomPrenom;
-                        _vmp.PleAd = teble.PleAd1 + " " + teble.PleAd2 + " " + teble.PleAd3;
-                        _vmp.PleCPVille = teble.PleCP + " " + teble.PleVill;
+                        TELPLAIDE client = bd.chercheClient(_vmp.Plecode);
+                        _vmp.NomPrenomAide = client.PLECode + " - " + client.PLENomPrenom;
+                        _vmp.PleAd = client.PleAd1 + " " + client.PleAd2 + " " + client.PleAd3;
+                        _vmp.PleCPVille = client.PleCP + " " + client.PleVill;
 
                     }
                     catch

@@ -112,7 +112,7 @@ namespace Tests
         public void TheDistressAlertIsSentWithThePositionAndCallsTheDistressContact()
         {
             Store();
-            new ClassDataBD().inserttelacte("Chef", "0699", "", "D", "");
+            new ClassDataBD().inserttelcontact("Chef", "0699", "", "D", "");
             Start();
             Assert.Contains("ALERT Attention: Confirmez-vous l’envoi de la demande de détresse", Do("tap DATI"));
             Do("yes");
@@ -135,9 +135,9 @@ namespace Tests
         {
             Store();
             var bd = new ClassDataBD();
-            bd.inserttelacte("SAMU", "15", "", "U", "");
-            bd.inserttelacte("Bureau", "0380", "", "S", "");
-            bd.inserttelacte("Astreinte", "", "", "S", "");
+            bd.inserttelcontact("SAMU", "15", "", "U", "");
+            bd.inserttelcontact("Bureau", "0380", "", "S", "");
+            bd.inserttelcontact("Astreinte", "", "", "S", "");
             Start();
             Assert.Equal("== FormUrgence ==\n[1] SAMU | [2] 15\n", Do("tap Urgence"));
             Assert.Contains("ALERT : Confirmer l'appel [Oui] [Annuler]", Do("tap 15"));
@@ -162,10 +162,10 @@ namespace Tests
             Assert.StartsWith("== FormRepertoire ==", Do("type 1 u"));
             Do("back");
             var bd = new ClassDataBD();
-            bd.inserttelacte("Martin Paul", "0622", "", "C", "P2");
-            bd.inserttelacte("Dupont Jean", "0611", "0612", "C", "P1");
-            bd.inserttelacte("Bureau", "0380", "", "S", "");
-            bd.inserttelacte("SAMU", "15", "", "U", "");
+            bd.inserttelcontact("Martin Paul", "0622", "", "C", "P2");
+            bd.inserttelcontact("Dupont Jean", "0611", "0612", "C", "P1");
+            bd.inserttelcontact("Bureau", "0380", "", "S", "");
+            bd.inserttelcontact("SAMU", "15", "", "U", "");
             bd.insertPlAide("P1", "MARTIN Luc", "3 rue Haute", "", "", "57000", "Metz");
             var all = "[2] Tous les contacts\n[3] Composer\n-- B --\n[4] Bureau\n-- D --\n[5] Dupont Jean\n-- M --\n[6] Martin Paul\n";
             Assert.EndsWith(all, Do("tap Répertoire"));
@@ -209,11 +209,11 @@ namespace Tests
         {
             Store();
             var bd = new ClassDataBD();
-            bd.inserttelacte("Martin Paul", "0622", "", "C", "P2");
-            bd.inserttelacte("Durand Ann", "0633", "", "C", "P3");
-            bd.inserttelacte("Bureau", "0380", "", "S", "");
-            bd.inserttelacte("Dupont Jean", "0611", "", "C", "P1");
-            bd.inserttelacte("SAMU", "15", "", "U", "");
+            bd.inserttelcontact("Martin Paul", "0622", "", "C", "P2");
+            bd.inserttelcontact("Durand Ann", "0633", "", "C", "P3");
+            bd.inserttelcontact("Bureau", "0380", "", "S", "");
+            bd.inserttelcontact("Dupont Jean", "0611", "", "C", "P1");
+            bd.inserttelcontact("SAMU", "15", "", "U", "");
             var vm = new ViewModelUrgence();
             vm.RempliClients();
             vm.triContact();

@@ -145,7 +145,7 @@ namespace Tests
             // The alarm's first time is past, so a timer on the pool starts the service once: waits for that start.
             var connection = new Connection();
             Host.Activity.BindService(new Intent(Host.Activity, typeof(Class1Myservice)), connection, Bind.AutoCreate);
-            Until(() => connection.Service?.fisrtpass == 1);
+            Until(() => connection.Service?.firstpass == 1);
             OfficeRows("getmessage2", Row("Bonjour", "", "2016-03-01 09:30:00", "Bureau"));
             Do("alarm");
             Assert.DoesNotContain("[toast] Service OK", PrintedLines());

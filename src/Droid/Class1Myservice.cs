@@ -32,7 +32,7 @@ namespace DorneVel.Droid
     {
 
 
-        public int fisrtpass = 0;
+        public int firstpass = 0;
         Java.Lang.Thread t;
         Context ctx;
         IBinder binder;
@@ -73,11 +73,11 @@ namespace DorneVel.Droid
             this.ctx = this;
             try
             {
-                // The first two start commands only increase fisrtpass; work begins on the third.
-                // Once fisrtpass is 2 it is never increased again, so every later start runs
+                // The first two start commands only increase firstpass; work begins on the third.
+                // Once firstpass is 2 it is never increased again, so every later start runs
                 // DoWork. Any exception in this block is swallowed, and the result is always
                 // NotSticky.
-                if (fisrtpass == 2)
+                if (firstpass == 2)
                 {
                     DoWork();
 
@@ -92,7 +92,7 @@ namespace DorneVel.Droid
                 }
                 else
                 {
-                    fisrtpass++;
+                    firstpass++;
                 }
 
             }
@@ -296,18 +296,18 @@ namespace DorneVel.Droid
             string resusala = servi.getsalarie(mastruct, idphone);
 
             string[] tabressalarie = resusala.Split('\r');
-            foreach (string ronde in tabressalarie)
+            foreach (string ligne in tabressalarie)
             {
-                string[] Allinfos = ronde.Split('\t');
+                string[] Allinfos = ligne.Split('\t');
                 if (Allinfos[0].TrimEnd() != "")
                 {
                     switch (Allinfos[4].TrimEnd())
                     {
                         case "A":
-                            TELPLAIDANT lemonplaid = new TELPLAIDANT();
-                            lemonplaid.PLANomPrenom = Allinfos[0].TrimEnd().Replace("\n", "") + " " + Allinfos[1].TrimEnd().Replace("\n", "");
-                            lemonplaid.PLACode = Allinfos[2].TrimEnd();
-                            bd.database.Insert(lemonplaid);
+                            TELPLAIDANT salarie = new TELPLAIDANT();
+                            salarie.PLANomPrenom = Allinfos[0].TrimEnd().Replace("\n", "") + " " + Allinfos[1].TrimEnd().Replace("\n", "");
+                            salarie.PLACode = Allinfos[2].TrimEnd();
+                            bd.database.Insert(salarie);
                             break;
                         case "M":
                             bd.updatetelsalarie(Allinfos[0].TrimEnd().Replace("\n", "") + " " + Allinfos[1].TrimEnd().Replace("\n", ""), Allinfos[2].TrimEnd());
@@ -325,9 +325,9 @@ namespace DorneVel.Droid
         {
             string resuclient = servi.getclient(mastruct, idphone);
             string[] tabresclient = resuclient.Split('\r');
-            foreach (string ronde in tabresclient)
+            foreach (string ligne in tabresclient)
             {
-                string[] Allinfos = ronde.Split('\t');
+                string[] Allinfos = ligne.Split('\t');
                 if (Allinfos[0].TrimEnd() != "")
                 {
                     switch (Allinfos[8].TrimEnd())
@@ -364,9 +364,9 @@ namespace DorneVel.Droid
         {
             string resuacte = servi.getactes2(mastruct, idphone, codeaidantencours);
             string[] tabresacte = resuacte.Split('\r');
-            foreach (string ronde in tabresacte)
+            foreach (string ligne in tabresacte)
             {
-                string[] Allinfos = ronde.Split('\t');
+                string[] Allinfos = ligne.Split('\t');
                 if (Allinfos[0].TrimEnd() != "")
                 {
                     try
@@ -413,9 +413,9 @@ namespace DorneVel.Droid
         {
             string resucontact = servi.getcontact(mastruct, idphone, codeaidantencours);
             string[] tabrescontact = resucontact.Split('\r');
-            foreach (string ronde in tabrescontact)
+            foreach (string ligne in tabrescontact)
             {
-                string[] Allinfos = ronde.Split('\t');
+                string[] Allinfos = ligne.Split('\t');
                 if (Allinfos[0].TrimEnd() != "")
                 {
                     try
@@ -455,11 +455,11 @@ namespace DorneVel.Droid
         public void docgetmotif(ClassDataBD bd, Service1 servi, string mastruct, string idphone, string codeaidantencours)
         {
 
-            string resuacte = servi.getsmotifs2(mastruct, idphone, codeaidantencours);
-            string[] tabresacte = resuacte.Split('\r');
-            foreach (string ronde in tabresacte)
+            string resumotif = servi.getsmotifs2(mastruct, idphone, codeaidantencours);
+            string[] tabresmotif = resumotif.Split('\r');
+            foreach (string ligne in tabresmotif)
             {
-                string[] Allinfos = ronde.Split('\t');
+                string[] Allinfos = ligne.Split('\t');
                 if (Allinfos[0].TrimEnd() != "")
                 {
                     try
@@ -496,9 +496,9 @@ namespace DorneVel.Droid
 
             string resuinfotech = servi.myplanfmissionmodal(mastruct, idphone, codeaidantencours, client);
             string[] tabinfotech = resuinfotech.Split('\r');
-            foreach (string ronde in tabinfotech)
+            foreach (string ligne in tabinfotech)
             {
-                string[] Allinfos = ronde.Split('\t');
+                string[] Allinfos = ligne.Split('\t');
                 if (Allinfos[0].TrimEnd() != "")
                 {
                     try
@@ -530,11 +530,11 @@ namespace DorneVel.Droid
         public void docgetplanmission(ClassDataBD bd, Service1 servi, string mastruct, string idphone, string codeaidantencours)
         {
 
-            string resuinfotech = servi.myplanfmission(mastruct, idphone, codeaidantencours);
-            string[] tabinfotech = resuinfotech.Split('\r');
-            foreach (string ronde in tabinfotech)
+            string resuacces = servi.myplanfmission(mastruct, idphone, codeaidantencours);
+            string[] tabacces = resuacces.Split('\r');
+            foreach (string ligne in tabacces)
             {
-                string[] Allinfos = ronde.Split('\t');
+                string[] Allinfos = ligne.Split('\t');
                 if (Allinfos[0].TrimEnd() != "")
                 {
                     try
@@ -542,11 +542,11 @@ namespace DorneVel.Droid
                         switch (Allinfos[3].TrimEnd())
                         {
                             case "A":
-                                TELPLAIDEACCESS latech = new TELPLAIDEACCESS();
-                                latech.FMaide = Allinfos[0].TrimEnd().Replace("\n", "");
-                                latech.FMclescode = Allinfos[1].TrimEnd().Replace("\n", "");
-                                latech.FMindications = Allinfos[2].TrimEnd().Replace("\n", "");
-                                bd.database.Insert(latech);
+                                TELPLAIDEACCESS acces = new TELPLAIDEACCESS();
+                                acces.FMaide = Allinfos[0].TrimEnd().Replace("\n", "");
+                                acces.FMclescode = Allinfos[1].TrimEnd().Replace("\n", "");
+                                acces.FMindications = Allinfos[2].TrimEnd().Replace("\n", "");
+                                bd.database.Insert(acces);
                                 break;
                             case "M":
                                 bd.updatetelaideaccess(Allinfos[0].TrimEnd().Replace("\n", ""), Allinfos[2].TrimEnd().Replace("\n", ""), Allinfos[1].TrimEnd().Replace("\n", ""));
@@ -573,9 +573,9 @@ namespace DorneVel.Droid
                 int cptsuppr = 0;
                 resuplanning = servi.myplansuppr(mastruct, idphone, codeaidantencours);
                 string[] tabresplanning = resuplanning.Split('\r');
-                foreach (string ronde in tabresplanning)
+                foreach (string ligne in tabresplanning)
                 {
-                    string[] Allinfos = ronde.Split('\t');
+                    string[] Allinfos = ligne.Split('\t');
                     if (Allinfos[0].TrimEnd() != "")
                     {
                         try
@@ -583,19 +583,19 @@ namespace DorneVel.Droid
                             switch (Allinfos[8].TrimEnd())
                             {
                                 case "A":
-                                    TELPLANNING lemonplanning = new TELPLANNING();
-                                    lemonplanning.Plecode = Allinfos[0].TrimEnd().Replace("\n", "");
-                                    lemonplanning.Placode = codeaidantencours;
-                                    lemonplanning.DateDeb = DateTime.Parse(Allinfos[5].TrimEnd());
+                                    TELPLANNING planning = new TELPLANNING();
+                                    planning.Plecode = Allinfos[0].TrimEnd().Replace("\n", "");
+                                    planning.Placode = codeaidantencours;
+                                    planning.DateDeb = DateTime.Parse(Allinfos[5].TrimEnd());
                                     // Worked example: start 2016-03-01 09:30 with duration 45
                                     // gives tickJour = ticks of 2016-03-01 00:00, tickdatedeb =
                                     // ticks of 09:30, and tickdatefin = ticks of 10:15.
-                                    lemonplanning.tickJour = DateTime.Parse(Allinfos[5].TrimEnd()).Date.Ticks;
-                                    lemonplanning.tickdatefin = DateTime.Parse(Allinfos[5]).AddMinutes(int.Parse((Allinfos[6]))).Ticks;
-                                    lemonplanning.tickdatedeb = DateTime.Parse(Allinfos[5].TrimEnd()).Ticks;
-                                    lemonplanning.DureePrest = int.Parse(Allinfos[6].TrimEnd());
+                                    planning.tickJour = DateTime.Parse(Allinfos[5].TrimEnd()).Date.Ticks;
+                                    planning.tickdatefin = DateTime.Parse(Allinfos[5]).AddMinutes(int.Parse(Allinfos[6])).Ticks;
+                                    planning.tickdatedeb = DateTime.Parse(Allinfos[5].TrimEnd()).Ticks;
+                                    planning.DureePrest = int.Parse(Allinfos[6].TrimEnd());
 
-                                    bd.database.Insert(lemonplanning);
+                                    bd.database.Insert(planning);
                                     break;
                                 case "S":
                                     bd.supprunplan(codeaidantencours, Allinfos[0].TrimEnd().Replace("\n", ""), DateTime.Parse(Allinfos[5].TrimEnd()));
@@ -614,10 +614,10 @@ namespace DorneVel.Droid
                 {
                     if (bd.GetSaveNotification("planning") == null)
                     {
-                        SaveNotifications eclaireur = new SaveNotifications();
-                        eclaireur.type = "planning";
-                        eclaireur.nbNotif = cptsuppr;
-                        bd.database.Insert(eclaireur);
+                        SaveNotifications notif = new SaveNotifications();
+                        notif.type = "planning";
+                        notif.nbNotif = cptsuppr;
+                        bd.database.Insert(notif);
                     }
                     else
                     {
@@ -631,31 +631,31 @@ namespace DorneVel.Droid
             {
                 resuplanning = servi.myplan(mastruct, idphone, codeaidantencours);
                 string[] tabresplanning = resuplanning.Split('\r');
-                foreach (string ronde in tabresplanning)
+                foreach (string ligne in tabresplanning)
                 {
-                    string[] Allinfos = ronde.Split('\t');
+                    string[] Allinfos = ligne.Split('\t');
                     if (Allinfos[0].TrimEnd() != "")
                     {
                         switch (Allinfos[8].TrimEnd())
                         {
                             case "A":
-                                TELPLANNING lemonplanning = new TELPLANNING();
-                                lemonplanning.Plecode = Allinfos[0].TrimEnd().Replace("\n", "");
-                                lemonplanning.Placode = codeaidantencours;
-                                lemonplanning.DateDeb = DateTime.Parse(Allinfos[5].TrimEnd());
-                                lemonplanning.tickJour = DateTime.Parse(Allinfos[5].TrimEnd()).Date.Ticks;
-                                lemonplanning.tickdatefin = DateTime.Parse(Allinfos[5]).AddMinutes(int.Parse((Allinfos[6]))).Ticks;
-                                lemonplanning.tickdatedeb = DateTime.Parse(Allinfos[5].TrimEnd()).Ticks;
-                                lemonplanning.DureePrest = int.Parse(Allinfos[6].TrimEnd());
+                                TELPLANNING planning = new TELPLANNING();
+                                planning.Plecode = Allinfos[0].TrimEnd().Replace("\n", "");
+                                planning.Placode = codeaidantencours;
+                                planning.DateDeb = DateTime.Parse(Allinfos[5].TrimEnd());
+                                planning.tickJour = DateTime.Parse(Allinfos[5].TrimEnd()).Date.Ticks;
+                                planning.tickdatefin = DateTime.Parse(Allinfos[5]).AddMinutes(int.Parse(Allinfos[6])).Ticks;
+                                planning.tickdatedeb = DateTime.Parse(Allinfos[5].TrimEnd()).Ticks;
+                                planning.DureePrest = int.Parse(Allinfos[6].TrimEnd());
                                 if (Allinfos.Count() > 9)
                                 {
-                                    lemonplanning.Couleur = Allinfos[9];
+                                    planning.Couleur = Allinfos[9];
                                 }
                                 else
                                 {
-                                    lemonplanning.Couleur = "0";
+                                    planning.Couleur = "0";
                                 }
-                                bd.database.Insert(lemonplanning);
+                                bd.database.Insert(planning);
                                 break;
                             case "S":
                                 bd.supprunplan(codeaidantencours, Allinfos[0].TrimEnd().Replace("\n", ""), DateTime.Parse(Allinfos[5].TrimEnd()));
@@ -672,11 +672,11 @@ namespace DorneVel.Droid
         // reply is lost. DureeTache is set to 0, then overwritten from field 5.
         public void dogetplantache(ClassDataBD bd, Service1 servi, string mastruct, string idphone, string codeaidantencours)
         {
-            string resuacte = servi.myplanact(mastruct, idphone, codeaidantencours);
-            string[] tabresacte = resuacte.Split('\r');
-            foreach (string ronde in tabresacte)
+            string resutache = servi.myplanact(mastruct, idphone, codeaidantencours);
+            string[] tabrestache = resutache.Split('\r');
+            foreach (string ligne in tabrestache)
             {
-                string[] Allinfos = ronde.Split('\t');
+                string[] Allinfos = ligne.Split('\t');
                 if (Allinfos[0].TrimEnd() != "")
                 {
                     switch (Allinfos[4].TrimEnd())
@@ -723,12 +723,12 @@ namespace DorneVel.Droid
             System.Collections.Generic.IEnumerable<TELPointage> getpointage = bd.GetPointagetosend();
             if (getpointage.Count() != 0)
             {
-                foreach (TELPointage mymsg in getpointage)
+                foreach (TELPointage mypointage in getpointage)
                 {
 
-                    if (servi.sendpts2(mastruct, idphone, mymsg.Placode, mymsg.Plecode, mymsg.dateheure.ToString(), mymsg.type, mymsg.listeActes, decimal.Parse(mymsg.latitude.ToString()), decimal.Parse(mymsg.longitude.ToString())) == 1)
+                    if (servi.sendpts2(mastruct, idphone, mypointage.Placode, mypointage.Plecode, mypointage.dateheure.ToString(), mypointage.type, mypointage.listeActes, decimal.Parse(mypointage.latitude.ToString()), decimal.Parse(mypointage.longitude.ToString())) == 1)
                     {
-                        bd.updatepointage(mymsg.ID);
+                        bd.updatepointage(mypointage.ID);
                     }
                 }
             }
@@ -740,13 +740,13 @@ namespace DorneVel.Droid
         // has no coordinates.
         public void dogetmessage(ClassDataBD bd, Service1 servi, string mastruct, string idphone, string codeaidantencours)
         {
-            string imos = servi.getmessage2(mastruct, idphone, codeaidantencours);
+            string resumessage = servi.getmessage2(mastruct, idphone, codeaidantencours);
 
-            string[] tabmesg = imos.Split('\r');
+            string[] tabmesg = resumessage.Split('\r');
             int nbmessac = 0;
-            foreach (string ronde in tabmesg)
+            foreach (string ligne in tabmesg)
             {
-                string[] Allinfos = ronde.Split('\t');
+                string[] Allinfos = ligne.Split('\t');
                 if (Allinfos[0].TrimEnd() != "")
                 {
                     TELMsg msgint = new TELMsg();
@@ -783,10 +783,10 @@ namespace DorneVel.Droid
         {
             if (bd.GetSaveNotification("message") == null)
             {
-                SaveNotifications eclaireur = new SaveNotifications();
-                eclaireur.type = "message";
-                eclaireur.nbNotif = nbmess;
-                bd.database.Insert(eclaireur);
+                SaveNotifications notif = new SaveNotifications();
+                notif.type = "message";
+                notif.nbNotif = nbmess;
+                bd.database.Insert(notif);
             }
             else
             {
@@ -1269,8 +1269,8 @@ namespace DorneVel.Droid
 
         public void ShowToast(string toastString)
         {
-            XMethods test = new XMethods();
-            test.ShowToast(toastString);
+            XMethods methods = new XMethods();
+            methods.ShowToast(toastString);
         }
 
 

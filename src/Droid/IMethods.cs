@@ -7,6 +7,6 @@ namespace DorneVel.Droid
         /// <summary>
         /// The duration is given in milliseconds.
         /// </summary>
-        void Vibration(int miliseconds);
+        void Vibration(int milliseconds);
     }
 }

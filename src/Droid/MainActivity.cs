@@ -38,13 +38,13 @@ namespace DorneVel.Droid
 
 
         public NfcAdapter NFCdevice;
-        public Poz1.NFCForms.Droid.NfcForms x;
+        public Poz1.NFCForms.Droid.NfcForms nfcForms;
 
         DemoServiceBinder binder;
 
         public bool isBound { get; private set; }
         LorralioServiceConnection lorralioserviceConnection;
-        LorralioReceiver stockReceiver;
+        LorralioReceiver lorralioReceiver;
         Intent LorralioServiceIntent;
 
         bool IsAlarmSet()
@@ -110,7 +110,7 @@ namespace DorneVel.Droid
             // Registered before Get so the lookup returns the Android NfcForms instance that
             // OnNewIntent forwards tags to.
             DependencyService.Register<Poz1.NFCForms.Abstract.INfcForms, Poz1.NFCForms.Droid.NfcForms>();
-            x = DependencyService.Get<Poz1.NFCForms.Abstract.INfcForms>() as Poz1.NFCForms.Droid.NfcForms;
+            nfcForms = DependencyService.Get<Poz1.NFCForms.Abstract.INfcForms>() as Poz1.NFCForms.Droid.NfcForms;
 
             // AutoCreate starts the service if needed; isBound turns true only when the returned
             // binder is a DemoServiceBinder.
@@ -182,7 +182,7 @@ namespace DorneVel.Droid
                 base.OnNewIntent(intent);
                 // Any exception from the NFC handler is swallowed so a bad tag cannot crash the
                 // activity.
-                x.OnNewIntent(this, intent);
+                nfcForms.OnNewIntent(this, intent);
             }
             catch (System.Exception)
             {
@@ -259,7 +259,7 @@ namespace DorneVel.Droid
         public interface IMethods
         {
             void ShowToast(string toastString);
-            void Vibration(int miliseconds);
+            void Vibration(int milliseconds);
         }
 
         public class XMethods : IMethods
