@@ -777,7 +777,7 @@ namespace DorneVel
 				return false;
 		}
 
-		public void insertTelConfig (string Placode, bool FinUniquement, string NFCouQR, bool AffacteDebut, bool AffacteFin, int PINbAvant, bool TelTout, int DureeTel, bool SMS, int DelaiSynchro, int MessHisto, bool RaZaFaire, bool StopTel, bool partiel , string tempcodeaidant , int locgps ,int detclient , bool motifmsg, int delaifininter, bool mesureacte, bool planningbenef)
+		public void insertTelConfig (string Placode, bool FinUniquement, string NFCouQR, bool AffacteDebut, bool AffacteFin, int PlNbAvant, bool TelTout, int DureeTel, bool SMS, int DelaiSynchro, int MessHisto, bool RaZaFaire, bool StopTel, bool partiel , string tempcodeaidant , int locgps ,int detclient , bool motifmsg, int delaifininter, bool mesureacte, bool planningbenef)
 		{
 			TelConfig tel = new TelConfig ();
 			tel.CodeAidant = Placode; 
@@ -785,7 +785,7 @@ namespace DorneVel
 			tel.NFCouQR = NFCouQR; 
 			tel.AffacteDebut = AffacteDebut;
 			tel.AffacteFin = AffacteFin;
-			tel.PlNbAvant = PINbAvant;
+			tel.PlNbAvant = PlNbAvant;
 			tel.TelTout = TelTout;
 			tel.DureeTel = DureeTel;
 			tel.SMS = SMS;

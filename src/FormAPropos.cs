@@ -68,8 +68,8 @@ namespace DorneVel
                             WS.reinitmyclient(codestruc, myid);
                         };
                     
-                        Class1Myservice My = new Class1Myservice();
-                        My.doselectrefresh("SYNCLIENT");
+                        Class1Myservice myservice = new Class1Myservice();
+                        myservice.doselectrefresh("SYNCLIENT");
                     }
                     catch (Exception ex)
                     {

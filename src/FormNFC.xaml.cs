@@ -104,7 +104,7 @@ namespace DorneVel
         /// splits on that prefix. An empty message or one without text records gives an empty
         /// collection, and then the scan is ignored apart from the vibration.
         /// </summary>
-        private ObservableCollection<string> readNDEFMEssage(NdefLibrary.Ndef.NdefMessage message)
+        private ObservableCollection<string> readNDEFMessage(NdefLibrary.Ndef.NdefMessage message)
         {
             ObservableCollection<string> macollection2 = new ObservableCollection<string>();
             foreach (NdefLibrary.Ndef.NdefRecord record in message)
@@ -131,7 +131,7 @@ namespace DorneVel
                 // A 700 ms vibration confirms the scan for every NDEF tag, even one that is then
                 // ignored.
                 Plugin.Vibrate.CrossVibrate.Current.Vibration(700);
-                macollection = readNDEFMEssage(e.NdefMessage);
+                macollection = readNDEFMessage(e.NdefMessage);
                 // The scan time is captured once, here, before any prompt, GPS wait or network
                 // call. The stored record and the reminder therefore use the moment of the scan,
                 // not the moment the record is saved.
@@ -258,9 +258,9 @@ namespace DorneVel
                                                     {
                                                         int ecart = tc.DelaiFinInter * 60000;
                                                         // Device.StartTimer repeats only while the callback
-                                                        // returns true. time() returns false, so the
+                                                        // returns true. rappelFinInter() returns false, so the
                                                         // reminder fires once.
-                                                        Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(bd.GetPlanPourInterClient(tc.TempCodeAidant, editedText.Trim(), DateHeurePtg, "D").DureePrest * 60000 - ecart), time);
+                                                        Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(bd.GetPlanPourInterClient(tc.TempCodeAidant, editedText.Trim(), DateHeurePtg, "D").DureePrest * 60000 - ecart), rappelFinInter);
 
                                                     }
 
@@ -427,7 +427,7 @@ namespace DorneVel
                                                 if (tc.DelaiFinInter > 0)
                                                 {
                                                     int ecart = tc.DelaiFinInter * 60000;
-                                                    Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(bd.GetPlanPourInterClient(tc.TempCodeAidant, editedText.Trim(), DateHeurePtg, "D").DureePrest * 60000 - ecart), time);
+                                                    Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(bd.GetPlanPourInterClient(tc.TempCodeAidant, editedText.Trim(), DateHeurePtg, "D").DureePrest * 60000 - ecart), rappelFinInter);
 
                                                 }
 
@@ -558,7 +558,7 @@ namespace DorneVel
                                             if (tc.DelaiFinInter > 0)
                                             {
                                                 int ecart = tc.DelaiFinInter * 60000;
-                                                Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(bd.GetPlanPourInterClient(tc.TempCodeAidant, editedText.Trim(), DateHeurePtg, "D").DureePrest * 60000 - ecart), time);
+                                                Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(bd.GetPlanPourInterClient(tc.TempCodeAidant, editedText.Trim(), DateHeurePtg, "D").DureePrest * 60000 - ecart), rappelFinInter);
 
                                             }
 
@@ -1037,7 +1037,7 @@ namespace DorneVel
         /// The callback for Device.StartTimer. Vibration and sound are marshalled to the main
         /// thread. Returning false stops the timer after this single run.
         /// </summary>
-        private bool time()
+        private bool rappelFinInter()
         {
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {

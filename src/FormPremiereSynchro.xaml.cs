@@ -94,7 +94,7 @@ namespace DorneVel
         /// Only NDEF text records are kept, each as "Text: " followed by its text. Other record
         /// types are skipped, so a tag with no text record gives an empty list.
         /// </summary>
-        private ObservableCollection<string> readNDEFMEssage(NdefMessage message)
+        private ObservableCollection<string> readNDEFMessage(NdefMessage message)
         {
             ObservableCollection<string> items = new ObservableCollection<string>();
             foreach (var record in message)
@@ -139,7 +139,7 @@ namespace DorneVel
 
 
 
-                macollection = readNDEFMEssage(e.NdefMessage);
+                macollection = readNDEFMessage(e.NdefMessage);
                 // Only the first text record is read. Its '#'-separated fields give the structure
                 // code (first field, without the "Text: " prefix) and the web service (fifth
                 // field). For example, "A#B#C#D#E" gives "A" and "E". Fewer than five fields

@@ -42,8 +42,8 @@ namespace DorneVel
         public void OnItemTapped(Object sender, ItemTappedEventArgs e)
         {
             // The list items are TELCONTACT rows.
-            TELCONTACT vm = (TELCONTACT)e.Item;
-            Navigation.PushModalAsync(new FormContact(vm));
+            TELCONTACT contact = (TELCONTACT)e.Item;
+            Navigation.PushModalAsync(new FormContact(contact));
         }
 
         /// <summary>

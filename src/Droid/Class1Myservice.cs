@@ -798,10 +798,10 @@ namespace DorneVel.Droid
         public int TestIf_RaZ()
         {
             ClassDataBD laBD = new ClassDataBD();
-            TelConfig pgm = laBD.GetTelConfig();
+            TelConfig config = laBD.GetTelConfig();
             try
             {
-                if (pgm.RaZaFaire == true)
+                if (config.RaZaFaire == true)
                 {
                     return 1;
                 }
@@ -1011,9 +1011,9 @@ namespace DorneVel.Droid
                     {
                         try
                         {
-                            var CrossGeolocator_ = CrossGeolocator.Current;
-                            CrossGeolocator_.DesiredAccuracy = 50;
-                            var position = await CrossGeolocator_.GetPositionAsync(timeoutMilliseconds: 7000);
+                            var locator = CrossGeolocator.Current;
+                            locator.DesiredAccuracy = 50;
+                            var position = await locator.GetPositionAsync(timeoutMilliseconds: 7000);
                             servi.infotel(mastruct, idphone, codeaidantencours, DateTime.Now.ToString(), position.Latitude, position.Longitude);
 
                         }

@@ -240,7 +240,7 @@ namespace DorneVel.Droid
             }
 
             
-            public Boolean isAppForground(Context mContext)
+            public Boolean isAppForeground(Context mContext)
             {
                 IList<Android.App.ActivityManager.RunningTaskInfo> tasks = ((ActivityManager)mContext
                         .GetSystemService(Context.ActivityService)).GetRunningTasks(1);
