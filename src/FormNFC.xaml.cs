@@ -140,20 +140,20 @@ namespace DorneVel
                 if (macollection.Count != 0)
                 {
                     var str = macollection[0];
-                    string[] text = str.Split('#');
+                    string[] champs = str.Split('#');
                     string devi = _device.Id.ToString();
                     string editedText = "";
                     string codeadmin = "";
-                    if ((text[0].Replace("Text: ", "")).StartsWith("$$$"))
+                    if ((champs[0].Replace("Text: ", "")).StartsWith("$$$"))
                     {
                         // Tags whose text starts with "$$$" carry an encoded client code. The
                         // whole record string, including the "Text: " prefix, is split on the
                         // character '8', and the second piece is passed to cryptage.decrypte.
                         // Changing the tag format means changing this split and the decryption
                         // together.
-                        text = macollection[0].Split('8');
+                        champs = macollection[0].Split('8');
                         cryptage myc = new cryptage();
-                        codeadmin = myc.decrypte(text[1].TrimEnd());
+                        codeadmin = myc.decrypte(champs[1].TrimEnd());
                         editedText = codeadmin;
                     }
                     else
@@ -163,11 +163,11 @@ namespace DorneVel
                         // "@1234@", and removing the '@' characters gives "1234" again as
                         // editedText. A tag with no '#' holds no client code, and the scan is
                         // ignored apart from the vibration.
-                        if (text.Length < 2)
+                        if (champs.Length < 2)
                         {
                             return;
                         }
-                        codeadmin = "@" + text[1].TrimEnd() + "@";
+                        codeadmin = "@" + champs[1].TrimEnd() + "@";
                         editedText = codeadmin.Replace("@", "");
                     }
 

@@ -162,7 +162,7 @@ namespace DorneVel
             ClassDataBD data = new ClassDataBD();
             var lesactes = data.Getactes();
             Actes = new ObservableCollection<ViewModelActes>();
-            if (lesactes != null && Enumerable.Any(lesactes))
+            if (lesactes != null && lesactes.Any())
             {
                 foreach (var a in lesactes)
                 {
@@ -223,7 +223,7 @@ namespace DorneVel
             Actes = new ObservableCollection<ViewModelActes>();
             ClassDataBD data = new ClassDataBD();
             var lesactes = data.Getactes(codecherche);
-            if (lesactes != null && Enumerable.Any(lesactes))
+            if (lesactes != null && lesactes.Any())
             {
                 foreach (var a in lesactes)
                 {

@@ -78,7 +78,7 @@ namespace DorneVel
             ClassDataBD data = new ClassDataBD();
             Vma = new ObservableCollection<ViewModelActesARealiser>();
             var cesactes = data.GetActesPourInter(this.Plan.IDPLAN);
-            if (cesactes != null && Enumerable.Any(cesactes)) {
+            if (cesactes != null && cesactes.Any()) {
                 foreach (var a in cesactes)
                 {
                     ViewModelActesARealiser vm = new ViewModelActesARealiser();
