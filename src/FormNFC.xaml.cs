@@ -139,8 +139,7 @@ namespace DorneVel
 
                 if (macollection.Count != 0)
                 {
-                    var str = macollection[0];
-                    string[] champs = str.Split('#');
+                    string[] champs = macollection[0].Split('#');
                     string devi = _device.Id.ToString();
                     string editedText = "";
                     string codeadmin = "";
